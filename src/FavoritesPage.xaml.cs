@@ -7,7 +7,6 @@
 using InstaSharper.API;
 using InstaSharper.API.Builder;
 using InstaSharper.Classes;
-using InstaSharper.Helpers;
 using InstaSharper.Logger;
 using Syncfusion.ListView.XForms;
 using System;

@@ -16,9 +16,7 @@ using InstaSharper.Classes;
 using InstaSharper.Classes.Models;
 using Zalsatra.Helpers;
 using Plugin.Messaging;
-using Rg.Plugins.Popup.Extensions;
 using Zalsatra.Models;
-using Rg.Plugins.Popup.Enums;
 
 namespace Zalsatra.Views
 {

@@ -1,4 +1,3 @@
-using FFImageLoading;
 using Zalsatra.Services;
 using InstaSharper.API;
 using InstaSharper.API.Builder;

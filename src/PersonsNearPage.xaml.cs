@@ -26,7 +26,6 @@ using Com.OneSignal;
 using Zalsatra.Helpers;
 using Plugin.Connectivity;
 using Plugin.Geolocator.Abstractions;
-using InstaSharper.Classes.Android.DeviceInfo;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using InstaUser = Zalsatra.Models.InstaUser;

@@ -126,9 +126,10 @@ namespace Zalsatra.Views
 				state.Seek(0, SeekOrigin.Begin);
 				state.CopyTo(fileStream);
 			}
+			var faceLogged = await App.DatabaseFace.GetFaceLogged();
 			Device.BeginInvokeOnMainThread(() =>
 			{
-				Application.Current.MainPage = new NavigationPage(new TabsPage(_instaApi))
+				Application.Current.MainPage = new NavigationPage(faceLogged == null ? (Page)new LoginPageFacebook(_instaApi) : new TabsPage(_instaApi))
 				{
 					BarBackgroundColor = Color.FromHex("7bb0df"),
 					BarTextColor = Color.White

@@ -321,7 +321,7 @@ namespace StandIn
             input is Entry e ? e.Placeholder : input is Editor ed ? ed.Placeholder : input is SearchBar s ? s.Placeholder : "";
 
         static string Text(InputView input) =>
-            input is Entry e ? e.Text : input is Editor ed ? ed.Text : input is SearchBar s ? s.Text : "";
+            input is Entry e ? (e.IsPassword && !string.IsNullOrEmpty(e.Text) ? "••••" : e.Text) : input is Editor ed ? ed.Text : input is SearchBar s ? s.Text : "";
 
         class PlatformServices : IPlatformServices
         {
@@ -345,9 +345,12 @@ namespace StandIn
             public void OpenUriAction(Uri uri)
             {
                 if (uri.Scheme != "http" && uri.Scheme != "https")
+                {
+                    Say("LINK SEM APP NO TELEFONE: " + uri.OriginalString);
                     throw new InvalidOperationException("Nenhum app do telefone abre " + uri.Scheme + "://");
-                OpenedUris.Add(uri.AbsoluteUri);
-                Say("LINK ABERTO: " + uri.AbsoluteUri);
+                }
+                OpenedUris.Add(uri.OriginalString);
+                Say("LINK ABERTO: " + uri.OriginalString);
             }
             public void StartTimer(TimeSpan interval, Func<bool> callback)
             {

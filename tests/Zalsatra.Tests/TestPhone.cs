@@ -18,13 +18,35 @@ namespace Zalsatra.Tests
 {
     static class TestPhone
     {
-        public static App Start(string pagina = null)
+        /// <summary>A fresh install, or a restart of the app installed in that data folder.</summary>
+        public static App Start(string pagina = null, string dataFolder = null)
         {
-            Network.Load();
+            if (dataFolder == null) Network.Load();
             foreach (var database in new[] { "database", "databaseFace", "databaseWhats" })
                 typeof(App).GetField(database, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             App.Pagina = "";
-            return Program.Launch(pagina, Path.Combine(Path.GetTempPath(), "zalsatra-test-" + Guid.NewGuid().ToString("N")));
+            return Program.Launch(pagina, dataFolder ?? Path.Combine(Path.GetTempPath(), "zalsatra-test-" + Guid.NewGuid().ToString("N")));
+        }
+
+        /// <summary>Signs in through the login page's popup.</summary>
+        public static void SignIn(string user = "zalsatra.teste", string password = "senha123")
+        {
+            Screen<LoginPage>();
+            Phone.Tap("Entrar com Instagram");
+            Screen<LoginInstaPage>();
+            Phone.Type("Usuário", user);
+            Phone.Type("Senha", password);
+            Phone.Tap("Entrar");
+        }
+
+        /// <summary>A fresh install, signed in, past the Facebook step, on the tabs.</summary>
+        public static LoggedUserPage StartSignedIn()
+        {
+            Start();
+            SignIn();
+            Screen<LoginPageFacebook>();
+            Phone.Tap("Não desejo logar no Facebook agora.");
+            return Screen<LoggedUserPage>();
         }
 
         public static T Screen<T>() where T : Page

@@ -2,8 +2,9 @@
  * The app's head on the stand-in phone: turns the phone on, registers the platform parts of the
  * app, creates the real App, sends it Start and shows its main page. It runs until standard input
  * closes, as a user closing the app; meanwhile each line read is what the user does:
- *   tap TEXT | type FIELD=TEXT | answer yes|no (for the next alert) | pull | toolbar | outside |
- *   back | signin NAME (on the open Facebook page) | cancel (that page) | screen
+ *   tap TEXT | icon FILE TEXT (the icon beside TEXT) | type FIELD=TEXT |
+ *   answer yes|no (for the next alert) | pull | toolbar | outside | back |
+ *   signin NAME (on the open Facebook page) | cancel (that page) | screen
  * Option: --pagina funcoes|flertes|proximos starts the app from a tapped notification with that
  * "Pagina".
  */
@@ -57,6 +58,10 @@ namespace Zalsatra.Linux
             switch (word)
             {
                 case "tap": Phone.Tap(rest); break;
+                case "icon":
+                    var icon = rest.Split(new[] { ' ' }, 2);
+                    Phone.TapIcon(icon[1], icon[0]);
+                    break;
                 case "type":
                     var field = rest.Split(new[] { '=' }, 2);
                     Phone.Type(field[0], field[1]);

@@ -386,7 +386,7 @@ namespace Zalsatra.Views
 
                         if (listaContatos.Count > 0)
                         {
-                            await this.Navigation.PushAsync(new ContatosPage(_instaApi, listaContatos, null));
+                            await this.Navigation.PushAsync(new ContatosPage(_instaApi, listaContatos, favorite));
                         }
                         else
                         {

@@ -588,6 +588,7 @@ namespace Zalsatra.Views
                 {
                     await PopupNavigation.Instance.PushAsync(new LoginInstaPage(), true);
                 }
+                return;
             }
             string usuario = null;
             // Check if my key exists in the dictionary

@@ -42,7 +42,20 @@ namespace StandIn
         static string TextOf(Element element) =>
             element is Label label ? label.Text : element is Button button ? button.Text : element is InputView input ? Placeholder(input) : null;
 
-        public static void Tap(string text) => Run(() => Tap(Find(text)));
+        /// <summary>Waits, as a user does, until the screen shows the text.</summary>
+        public static void See(string text) => WaitFor(() => Shows(text));
+
+        public static bool Shows(string text) => Run(() => Screen() != null && Visible(Screen()).Any(e => TextOf(e) == text));
+
+        /// <summary>Waits until the screen shows the text, then taps it.</summary>
+        public static void Tap(string text) => WaitFor(() => Act(text, Tap));
+
+        static bool Act(string text, Action<Element> action)
+        {
+            var element = Screen() == null ? null : Visible(Screen()).FirstOrDefault(e => TextOf(e) == text);
+            if (element != null) action(element);
+            return element != null;
+        }
 
         /// <summary>A button is clicked; anything else reaches the nearest tap gesture or list row around it.</summary>
         public static void Tap(Element element)
@@ -69,8 +82,25 @@ namespace StandIn
             throw new InvalidOperationException("Nada acontece ao tocar em " + element);
         }
 
+        /// <summary>Taps the icon (an image of that file) shown beside the text, as on a list row.</summary>
+        public static void TapIcon(string text, string icon) => WaitFor(() => Act(text, found => TapIconBeside(found, icon)));
+
+        static void TapIconBeside(Element found, string icon)
+        {
+            for (var e = found; e != null; e = e.Parent)
+            {
+                var image = Visible(e).OfType<Image>().FirstOrDefault(i => (i.Source as FileImageSource)?.File == icon);
+                if (image != null)
+                {
+                    Tap(image);
+                    return;
+                }
+            }
+            throw new InvalidOperationException("Não há " + icon + " junto de " + found);
+        }
+
         /// <summary>Types into the field whose placeholder is given, or into the n-th field on the screen.</summary>
-        public static void Type(string placeholder, string text) => Run(() => SetText((InputView)Find(placeholder), text));
+        public static void Type(string placeholder, string text) => WaitFor(() => Act(placeholder, input => SetText((InputView)input, text)));
 
         public static void Type(int field, string text) => Run(() => SetText(Visible(Screen()).OfType<InputView>().ElementAt(field), text));
 

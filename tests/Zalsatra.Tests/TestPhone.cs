@@ -4,6 +4,7 @@
  */
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using InstaSharper;
 using StandIn;
@@ -49,10 +50,22 @@ namespace Zalsatra.Tests
             return Screen<LoggedUserPage>();
         }
 
+        /// <summary>Taps the tab with this title.</summary>
+        public static T Tab<T>(string title) where T : Page
+        {
+            Phone.Run(() =>
+            {
+                var tabs = (TabbedPage)((NavigationPage)Application.Current.MainPage).RootPage;
+                tabs.CurrentPage = tabs.Children.First(c => c.Title == title);
+            });
+            return Screen<T>();
+        }
+
         public static T Screen<T>() where T : Page
         {
-            Phone.WaitFor(() => Phone.Screen() is T);
-            return (T)Phone.Run(() => Phone.Screen());
+            T page = null;
+            Phone.WaitFor(() => (page = Phone.Screen() as T) != null);
+            return page;
         }
     }
 }

@@ -18,6 +18,7 @@ namespace Zalsatra.Tests
         static FavoritesItemPage OpenSearch()
         {
             TestPhone.Tab<FavoritesPage>("Flertes");
+            TestPhone.Screen<FavoritesPage>();
             Phone.Run(() => Phone.Tap(Phone.Find<SuaveControls.Views.FloatingActionButton>()));
             return TestPhone.Screen<FavoritesItemPage>();
         }

@@ -11,6 +11,7 @@ using StandIn;
 using Xamarin.Forms;
 using Xunit;
 using Zalsatra.Linux;
+using Zalsatra.Models;
 using Zalsatra.Views;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -50,15 +51,21 @@ namespace Zalsatra.Tests
             return Screen<LoggedUserPage>();
         }
 
+        /// <summary>Saves a favourite as the edit page does.</summary>
+        public static void Favorite(string username, double rating = 3) =>
+            App.Database.SaveItemAsync(new Favorites { Username = username, FullName = username, Rating = rating, DtInclusao = "01/02/2026 10:00:00" }).Wait();
+
+        /// <summary>The user names that the signed-in user has liked a media of, media by media.</summary>
+        public static string[] Liked() => Network.Current.Media.Where(m => m.Likers.Contains(1)).Select(m => m.Pk).ToArray();
+
         /// <summary>Taps the tab with this title.</summary>
         public static T Tab<T>(string title) where T : Page
         {
-            Phone.Run(() =>
+            return Phone.Run(() =>
             {
                 var tabs = (TabbedPage)((NavigationPage)Application.Current.MainPage).RootPage;
-                tabs.CurrentPage = tabs.Children.First(c => c.Title == title);
+                return (T)(tabs.CurrentPage = tabs.Children.First(c => c.Title == title));
             });
-            return Screen<T>();
         }
 
         public static T Screen<T>() where T : Page

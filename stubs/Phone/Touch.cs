@@ -36,11 +36,15 @@ namespace StandIn
             Visible(Screen()).OfType<T>().FirstOrDefault(e => match == null || match(e))
             ?? throw new InvalidOperationException("Não há " + typeof(T).Name + " assim na tela " + Screen()?.GetType().Name);
 
-        /// <summary>The first visible label, button or field (by its placeholder) with this text.</summary>
+        /// <summary>The first visible element with this text.</summary>
         public static Element Find(string text) => Find<Element>(e => TextOf(e) == text);
 
+        /// <summary>What the user sees of an element: its text, a field's placeholder, or the file of an image or image button.</summary>
         static string TextOf(Element element) =>
-            element is Label label ? label.Text : element is Button button ? button.Text : element is InputView input ? Placeholder(input) : null;
+            element is Label label ? label.Text
+            : element is Button button ? (string.IsNullOrEmpty(button.Text) ? (button.ImageSource as FileImageSource)?.File : button.Text)
+            : element is Image image ? (image.Source as FileImageSource)?.File
+            : element is InputView input ? Placeholder(input) : null;
 
         /// <summary>Waits, as a user does, until the screen shows the text.</summary>
         public static void See(string text) => WaitFor(() => Shows(text));

@@ -69,6 +69,7 @@ namespace StandIn
         public static readonly List<Page> Overlays = new List<Page>();
 
         static Thread mainThread;
+        static DateTime lastActive;
         static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         static readonly object alertSubscriber = new object();
         static readonly HashSet<Element> hooked = new HashSet<Element>();
@@ -116,6 +117,7 @@ namespace StandIn
             SynchronizationContext.SetSynchronizationContext(new MainContext());
             foreach (var action in queue.GetConsumingEnumerable())
             {
+                lastActive = DateTime.UtcNow;
                 try { action(); }
                 catch (Exception ex)
                 {
@@ -129,6 +131,13 @@ namespace StandIn
         {
             public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
             public override void Send(SendOrPostCallback d, object state) => Run(() => d(state));
+        }
+
+        /// <summary>Waits until the main thread has had nothing to do for a while.</summary>
+        public static void Settle(int quietMilliseconds = 200)
+        {
+            while (mainThread != null && (queue.Count > 0 || DateTime.UtcNow - lastActive < TimeSpan.FromMilliseconds(quietMilliseconds)))
+                Thread.Sleep(20);
         }
 
         public static bool OnMainThread => Thread.CurrentThread == mainThread;

@@ -23,6 +23,7 @@ namespace Zalsatra.Tests
         /// <summary>A fresh install, or a restart of the app installed in that data folder.</summary>
         public static App Start(string pagina = null, string dataFolder = null)
         {
+            Phone.Settle();
             if (dataFolder == null) Network.Load();
             foreach (var database in new[] { "database", "databaseFace", "databaseWhats" })
                 typeof(App).GetField(database, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);

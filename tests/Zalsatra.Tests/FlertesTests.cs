@@ -119,6 +119,22 @@ namespace Zalsatra.Tests
         }
 
         [Fact]
+        public void LoggedOutMeusSeguidoresOnlyOffersTheLogin()
+        {
+            TestPhone.Start();
+            TestPhone.SignIn("zalsatra.teste", "errada");
+            var popup = TestPhone.Screen<LoginInstaPage>();
+            Phone.Run(() => popup.SendBackgroundClicked());
+            Phone.Tap("Clique aqui para continuar sem fazer login.");
+            OpenSearch();
+            Phone.Answers.Enqueue(false);
+            Phone.Tap("Meus seguidores");
+            Phone.WaitLog("Deseja fazer login agora ?");
+            Phone.Settle();
+            Assert.Empty(Phone.Crashes);
+        }
+
+        [Fact]
         public void PhoneContactsWithANumberAreListedByNameAndAddedWithTheCountryCode()
         {
             TestPhone.StartSignedIn();

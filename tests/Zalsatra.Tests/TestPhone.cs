@@ -25,6 +25,7 @@ namespace Zalsatra.Tests
         {
             Phone.Settle();
             if (dataFolder == null) Network.Load();
+            // The app keeps its databases in statics: a fresh install opens its own.
             foreach (var database in new[] { "database", "databaseFace", "databaseWhats" })
                 typeof(App).GetField(database, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             App.Pagina = "";
@@ -56,7 +57,7 @@ namespace Zalsatra.Tests
         public static void Favorite(string username, double rating = 3) =>
             App.Database.SaveItemAsync(new Favorites { Username = username, FullName = username, Rating = rating, DtInclusao = "01/02/2026 10:00:00" }).Wait();
 
-        /// <summary>The user names that the signed-in user has liked a media of, media by media.</summary>
+        /// <summary>The media the signed-in user has liked, newest first.</summary>
         public static string[] Liked() => Network.Current.Media.Where(m => m.Likers.Contains(1)).Select(m => m.Pk).ToArray();
 
         /// <summary>Taps the tab with this title.</summary>

@@ -279,7 +279,6 @@ namespace StandIn
                 popup.Parent = Application.Current;
                 popup.IsPlatformEnabled = true;
                 popup.SendAppearing();
-                if (Application.Current == null) Print(popup);
             }
             else
             {
@@ -290,33 +289,14 @@ namespace StandIn
 
         public static void Print(Page page)
         {
-            var lines = new List<string>();
-            Collect(page, lines);
             Say("== " + page.GetType().Name + (string.IsNullOrEmpty(page.Title) ? "" : " \"" + page.Title + "\"") + " ==");
             if (page.Parent is TabbedPage tabs) Say("   abas: " + string.Join(" | ", tabs.Children.Select(c => c.Title)));
-            foreach (var line in lines) Say("   " + line);
-        }
-
-        static void Collect(Element element, List<string> lines)
-        {
-            if (element is VisualElement visual && !visual.IsVisible) return;
-            switch (element)
+            foreach (var element in Visible(page))
             {
-                case Label label:
-                    if (!string.IsNullOrEmpty(label.Text)) lines.Add(label.Text);
-                    return;
-                case Button button:
-                    lines.Add("[" + button.Text + "]");
-                    return;
-                case InputView input:
-                    lines.Add("<" + Placeholder(input) + ": " + Text(input) + ">");
-                    return;
-                case ListView list:
-                    if (list.HeaderElement != null) Collect(list.HeaderElement, lines);
-                    foreach (var cell in Cells(list)) Collect(cell.View, lines);
-                    return;
+                if (element is Label label && !string.IsNullOrEmpty(label.Text)) Say("   " + label.Text);
+                else if (element is Button button) Say("   [" + button.Text + "]");
+                else if (element is InputView input) Say("   <" + Placeholder(input) + ": " + Text(input) + ">");
             }
-            foreach (var child in ((IElementController)element).LogicalChildren) Collect(child, lines);
         }
 
         public static IEnumerable<ViewCell> Cells(ListView list)

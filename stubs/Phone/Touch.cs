@@ -36,8 +36,8 @@ namespace StandIn
             Visible(Screen()).OfType<T>().FirstOrDefault(e => match == null || match(e))
             ?? throw new InvalidOperationException("Não há " + typeof(T).Name + " assim na tela " + Screen()?.GetType().Name);
 
-        /// <summary>The first visible element with this text.</summary>
-        public static Element Find(string text) => Find<Element>(e => TextOf(e) == text);
+        /// <summary>The first element on the screen with this text, or null.</summary>
+        static Element Shown(string text) => Screen() == null ? null : Visible(Screen()).FirstOrDefault(e => TextOf(e) == text);
 
         /// <summary>What the user sees of an element: its text, a field's placeholder, or the file of an image or image button.</summary>
         static string TextOf(Element element) =>
@@ -49,14 +49,14 @@ namespace StandIn
         /// <summary>Waits, as a user does, until the screen shows the text.</summary>
         public static void See(string text) => WaitFor(() => Shows(text));
 
-        public static bool Shows(string text) => Run(() => Screen() != null && Visible(Screen()).Any(e => TextOf(e) == text));
+        public static bool Shows(string text) => Run(() => Shown(text) != null);
 
         /// <summary>Waits until the screen shows the text, then taps it.</summary>
         public static void Tap(string text) => WaitFor(() => Act(text, Tap));
 
         static bool Act(string text, Action<Element> action)
         {
-            var element = Screen() == null ? null : Visible(Screen()).FirstOrDefault(e => TextOf(e) == text);
+            var element = Shown(text);
             if (element != null) action(element);
             return element != null;
         }

@@ -45,15 +45,12 @@ namespace Zalsatra.Tests
             Assert.DoesNotContain(Phone.LogTail(), l => l.Contains("LoginInstaPage") || l.Contains("LoginPageFacebook"));
         }
 
-        [Theory]
-        [InlineData("zalsatra.teste", "errada", "Usuário ou senha incorretos.")]
-        [InlineData("fabio.dois", "senha123", "Autenticação em 2 fatores requerida.")]
-        [InlineData("ninguem.aqui", "senha123", "Entre no Instagram e veja se há alguma verificação por favor.")]
-        public void AFailedLoginSaysWhy(string user, string password, string message)
+        [Fact]
+        public void AnUnknownUserIsToldToCheckInstagram()
         {
             TestPhone.Start();
-            TestPhone.SignIn(user, password);
-            Phone.WaitLog(message);
+            TestPhone.SignIn("ninguem.aqui", "senha123");
+            Phone.WaitLog("Entre no Instagram e veja se há alguma verificação por favor.");
             Assert.Empty(Phone.Crashes);
         }
 
@@ -62,6 +59,7 @@ namespace Zalsatra.Tests
         {
             TestPhone.Start();
             TestPhone.SignIn("zalsatra.teste", "errada");
+            Phone.WaitLog("Usuário ou senha incorretos.");
             TestPhone.Screen<LoginInstaPage>();
             Phone.Run(() => Assert.False(Application.Current.Properties.ContainsKey("Senha")));
         }
@@ -71,6 +69,7 @@ namespace Zalsatra.Tests
         {
             TestPhone.Start();
             TestPhone.SignIn("fabio.dois", "senha123");
+            Phone.WaitLog("Autenticação em 2 fatores requerida.");
             Phone.WaitLog("LINK SEM APP NO TELEFONE: instagram://user?username=fabio.dois");
         }
 

@@ -141,12 +141,12 @@ namespace Zalsatra.Views
                 }
                 else if(_instaApi == null)
                 {
-                    // Unlike RefreshList and the toolbar handler, the answer is not used here and
-                    // no login popup follows.
-                    await DisplayAlert("Erro",
+                    // As in RefreshList and the toolbar handler, "Sim" opens the login popup.
+                    if (await DisplayAlert("Erro",
                                   "É necessário que esteja logado no Instagram para usar essa função. É bem simples. Deseja fazer login agora ?",
                                  "Sim",
-                                  "Não");
+                                  "Não"))
+                        await PopupNavigation.Instance.PushAsync(new LoginInstaPage());
                 }
             }else{
               await DisplayAlert("Erro", "Localização não permitida", "OK");

@@ -54,6 +54,12 @@ namespace Zalsatra
             // Mapping: "funcoes" selects child 1, "flertes" child 2 and "proximos" child 3; any
             // other non-empty value opens the tabbed page on its default tab.
             if (!string.IsNullOrEmpty(Pagina)) {
+                // With a saved login (the keys LoginPage reads), the tabs get a signed-in client.
+                if (Properties.ContainsKey("Usuario") && Properties.ContainsKey("Senha")) {
+                    usuario = Convert.ToString(Properties["Usuario"]);
+                    senha = Convert.ToString(Properties["Senha"]);
+                    Task.Run(Login).Wait();
+                }
                 var tabbedPage = new TabsPage(_instaApi);
 
                 if (Pagina == "funcoes") {

@@ -123,10 +123,14 @@ namespace Zalsatra.Tests
         [InlineData("funcoes", "Funções")]
         [InlineData("flertes", "Flertes")]
         [InlineData("proximos", "Próximos")]
-        public void ANotificationOpensItsTab(string pagina, string tab)
+        public void ANotificationOpensItsTabSignedInWithTheSavedLogin(string pagina, string tab)
         {
-            TestPhone.Start(pagina);
+            TestPhone.StartSignedIn();
+            TestPhone.Start(pagina, Phone.DataFolder);
             Phone.WaitFor(() => Phone.Screen()?.Title == tab);
+            TestPhone.Tab<PersonsNearPage>("Próximos");
+            Phone.See("Bruno Lima");
+            Assert.DoesNotContain(Phone.LogTail(), l => l.Contains("É necessário que esteja logado"));
         }
     }
 }

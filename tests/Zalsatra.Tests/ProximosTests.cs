@@ -104,6 +104,7 @@ namespace Zalsatra.Tests
             Phone.Tap("Clique aqui para continuar sem fazer login.");
             TestPhone.Tab<PersonsNearPage>("Próximos");
             Phone.WaitLog("É necessário que esteja logado no Instagram para usar essa função.");
+            TestPhone.Screen<LoginInstaPage>();
         }
     }
 }

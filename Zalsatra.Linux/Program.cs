@@ -2,8 +2,10 @@
  * The app's head on the stand-in phone: turns the phone on, registers the platform parts of the
  * app, creates the real App, sends it Start and shows its main page. It runs until standard input
  * closes, as a user closing the app; meanwhile each line read is what the user does:
- *   tap TEXT | icon FILE TEXT (the icon beside TEXT) | type FIELD=TEXT |
+ *   tap TEXT | icon FILE TEXT (the icon beside TEXT) | tab TITLE | rate N (stars) |
+ *   type FIELD=TEXT (FIELD: a placeholder, or the field's number on the screen from 0) |
  *   answer yes|no (for the next alert) | pull | toolbar | outside | back |
+ *   offline | online | deny | allow (the permission requests that follow) |
  *   signin NAME (on the open Facebook page) | cancel (that page) | screen
  * Option: --pagina funcoes|flertes|proximos starts the app from a tapped notification with that
  * "Pagina".
@@ -13,6 +15,7 @@ using System.Collections.Generic;
 using Com.OneSignal;
 using Rg.Plugins.Popup.Pages;
 using StandIn;
+using Syncfusion.SfRating.XForms;
 using Xamarin.Auth;
 using Xamarin.Auth.Presenters;
 using Xamarin.Forms;
@@ -64,8 +67,13 @@ namespace Zalsatra.Linux
                     break;
                 case "type":
                     var field = rest.Split(new[] { '=' }, 2);
-                    Phone.Type(field[0], field[1]);
+                    if (int.TryParse(field[0], out var number)) Phone.Type(number, field[1]);
+                    else Phone.Type(field[0], field[1]);
                     break;
+                case "tab": Phone.TapTab(rest); break;
+                case "rate": Phone.Run(() => Phone.Find<SfRating>().Value = int.Parse(rest)); break;
+                case "offline": case "online": Phone.Connected = word == "online"; break;
+                case "deny": case "allow": Phone.DenyPermissions = word == "deny"; break;
                 case "answer": Phone.Answers.Enqueue(rest == "yes"); break;
                 case "pull": Phone.Pull(); break;
                 case "toolbar": Phone.Toolbar(); break;

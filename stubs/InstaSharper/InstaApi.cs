@@ -1,7 +1,8 @@
 /*
  * Stand-in for the InstaSharper client: Instagram's servers can't be had, so the client works on
  * a small network held in a JSON file (users, locations and media, newest first). Every answer is
- * computed from that network, and likes and comments are recorded in it for the rest of the run.
+ * computed from that network, and likes and comments are recorded in it for the rest of the run,
+ * each with a line printed.
  * Setting: INSTAGRAM_NETWORK (the file; default network.json beside this assembly).
  */
 using System;
@@ -240,6 +241,7 @@ namespace InstaSharper.API
             var media = Visible(mediaId);
             if (media == null) return Fail<bool>("Mídia não encontrada ou privada");
             if (!media.Likers.Contains(current.Pk)) media.Likers.Add(current.Pk);
+            Console.WriteLine("INSTAGRAM " + current.UserName + " curtiu " + media.Pk + " de " + network.User(media.Owner).UserName);
             return Ok(true);
         });
 
@@ -248,6 +250,7 @@ namespace InstaSharper.API
             var media = Visible(mediaId);
             if (media == null) return Fail<InstaComment>("Mídia não encontrada ou privada");
             media.Comments.Add(new NetworkComment { Author = current.Pk, Text = text });
+            Console.WriteLine("INSTAGRAM " + current.UserName + " comentou " + media.Pk + " de " + network.User(media.Owner).UserName + ": " + text);
             return Ok(new InstaComment { User = ToUser(current), Text = text });
         });
 

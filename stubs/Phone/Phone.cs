@@ -294,7 +294,8 @@ namespace StandIn
             foreach (var element in Visible(page))
             {
                 if (element is Label label && !string.IsNullOrEmpty(label.Text)) Say("   " + label.Text);
-                else if (element is Button button) Say("   [" + button.Text + "]");
+                else if (element is Button) Say("   [" + TextOf(element) + "]");
+                else if (element is Image && TextOf(element) != null) Say("   (" + TextOf(element) + ")");
                 else if (element is InputView input) Say("   <" + Placeholder(input) + ": " + Text(input) + ">");
             }
         }

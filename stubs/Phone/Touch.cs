@@ -86,6 +86,21 @@ namespace StandIn
             throw new InvalidOperationException("Nada acontece ao tocar em " + element);
         }
 
+        /// <summary>Waits until the page shown has a tab with this title, then taps it on the tab bar; returns the tab's page.</summary>
+        public static Page TapTab(string title)
+        {
+            Page tab = null;
+            WaitFor(() =>
+            {
+                var page = Application.Current.MainPage;
+                while (!(page is TabbedPage) && page is IPageContainer<Page> container) page = container.CurrentPage;
+                tab = (page as TabbedPage)?.Children.FirstOrDefault(c => c.Title == title);
+                if (tab != null) ((TabbedPage)page).CurrentPage = tab;
+                return tab != null;
+            });
+            return tab;
+        }
+
         /// <summary>Taps the icon (an image of that file) shown beside the text, as on a list row.</summary>
         public static void TapIcon(string text, string icon) => WaitFor(() => Act(text, found => TapIconBeside(found, icon)));
 

@@ -61,14 +61,7 @@ namespace Zalsatra.Tests
         public static string[] Liked() => Network.Current.Media.Where(m => m.Likers.Contains(1)).Select(m => m.Pk).ToArray();
 
         /// <summary>Taps the tab with this title.</summary>
-        public static T Tab<T>(string title) where T : Page
-        {
-            return Phone.Run(() =>
-            {
-                var tabs = (TabbedPage)((NavigationPage)Application.Current.MainPage).RootPage;
-                return (T)(tabs.CurrentPage = tabs.Children.First(c => c.Title == title));
-            });
-        }
+        public static T Tab<T>(string title) where T : Page => (T)Phone.TapTab(title);
 
         public static T Screen<T>() where T : Page
         {

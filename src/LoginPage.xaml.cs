@@ -34,7 +34,11 @@ namespace Zalsatra.Views
 			{
 				usuario = Convert.ToString(Application.Current.Properties["Usuario"]);
                 senha = Convert.ToString(Application.Current.Properties["Senha"]);
-                Task.Run(async () => { await Login(); });
+                Task.Run(async () =>
+                {
+                    try { await Login(); }
+                    catch (Exception) { await LoginFailed("Erro inesperado. Provavelmente falta de conexão. Tente novamente daqui a uns minutos"); }
+                });
 			}
 			else
 			{
@@ -93,7 +97,7 @@ namespace Zalsatra.Views
 					}
 					else if (logInResult.Value == InstaLoginResult.TwoFactorRequired)
 					{
-						await DisplayAlert("Erro", "Autenticação em 2 fatores requerida. Entre no App do Instagram e confirme por favor.", "OK");
+						await LoginFailed("Autenticação em 2 fatores requerida. Entre no App do Instagram e confirme por favor.");
 
                         try
 						{
@@ -106,7 +110,7 @@ namespace Zalsatra.Views
 					}
 					else
 					{
-						await DisplayAlert("Erro", "Entre no Instagram e veja se há alguma verificação por favor.", "OK");
+						await LoginFailed("Entre no Instagram e veja se há alguma verificação por favor.");
 
 						try
 						{
@@ -136,6 +140,16 @@ namespace Zalsatra.Views
 				};
 			});
 		}
+
+		/// <summary>
+		/// Shows the error on the main thread, then the login form, so the user can try again.
+		/// </summary>
+		Task LoginFailed(string message) => Device.InvokeOnMainThreadAsync(async () =>
+		{
+			await DisplayAlert("Erro", message, "OK");
+			pagina.IsVisible = true;
+			_loginPopup = new LoginInstaPage();
+		});
 
 		async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
 		{

@@ -191,11 +191,21 @@ namespace Zalsatra.Views
 
                 // The request is signed with e.Account and asks for today's date in yyyy-MM-dd
                 // form as the events.since value; the raw JSON text then goes unchanged to
-                // SendUserFacebookLogin on a thread-pool thread.
-                var response = await request.GetResponseAsync();
-                string jsonResponse = response.GetResponseText();
-                               
-                var sendFace = await Task.Run(() => apiAzurecall.SendUserFacebookLogin(jsonResponse));
+                // SendUserFacebookLogin on a thread-pool thread. When either fails, the user stays
+                // on this page to try again.
+                try
+                {
+                    var response = await request.GetResponseAsync();
+                    string jsonResponse = response.GetResponseText();
+
+                    var sendFace = await Task.Run(() => apiAzurecall.SendUserFacebookLogin(jsonResponse));
+                }
+                catch (Exception)
+                {
+                    await PopupNavigation.RemovePageAsync(popupPage, true);
+                    await DisplayAlert("Erro", "Erro inesperado. Provavelmente falta de conexão. Tente novamente daqui a uns minutos", "OK");
+                    return;
+                }
 
                 if (accountFace != null)
                 {
@@ -242,8 +252,8 @@ namespace Zalsatra.Views
 
         #endregion
         /// <summary>
-        /// On error the handlers are detached and the popup removed, leaving the user on this page
-        /// to tap again.
+        /// On error the handlers are detached and the popup removed if it is still shown, leaving
+        /// the user on this page to tap again.
         /// </summary>
         public async void OnAuthErrorFace(object sender, AuthenticatorErrorEventArgs e)
         {
@@ -254,7 +264,8 @@ namespace Zalsatra.Views
                 authenticator.Error -= OnAuthErrorFace;
             }
 
-            await PopupNavigation.RemovePageAsync(popupPage, true);
+            if (PopupNavigation.Instance.PopupStack.Contains(popupPage))
+                await PopupNavigation.RemovePageAsync(popupPage, true);
         }
                      
         public class AuthenticationState

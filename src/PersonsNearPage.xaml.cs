@@ -70,7 +70,7 @@ namespace Zalsatra.Views
 
         /// <summary>
         /// Index into LocationIDs of the next location RefreshList will load; it starts at 1
-        /// because index 0 is consumed by ObterLocal_EnviarDados, and it is not reset when the
+        /// because index 0 is consumed by ObterLocal_EnviarDados, and goes back to 1 when the
         /// location is searched again.
         /// </summary>
         int contador = 1;
@@ -231,9 +231,9 @@ namespace Zalsatra.Views
         }
 
         /// <summary>
-        /// Moves to the next nearby location on each pull. Without coordinates or a location list
-        /// it starts the full lookup instead, which is not awaited, so this method returns before
-        /// that load finishes.
+        /// Moves to the next nearby location on each pull, until the last one. Without coordinates
+        /// or a location list it stops the spinner and starts the full lookup instead, which is not
+        /// awaited, so this method returns before that load finishes.
         /// </summary>
         public async void RefreshList()
         {
@@ -241,6 +241,7 @@ namespace Zalsatra.Views
             {
                 if(coordenates == null)
                 {
+                    listView.IsRefreshing = false;
                     ObterLocal_EnviarDados();
                 }
                 else
@@ -251,15 +252,22 @@ namespace Zalsatra.Views
 
                     if (LocationIDs == null)
                     {
+                        listView.IsRefreshing = false;
                         ObterLocal_EnviarDados();
+                    }
+                    else if (contador >= LocationIDs.Count)
+                    {
+                        // Every nearby location has been shown: the list stays as it is.
+                        listView.IsRefreshing = false;
                     }
                     else
                     {
                         // Reads up to two pages of the location feed at index contador and maps
-                        // each post's author to an InstaUser. Grouping by Pk keeps one entry per
-                        // author, the first in feed order: posts by Pk 5, 7, 5 give users 5 and 7.
-                        List<InstaUser> listUser = (await _instaApi.GetLocationFeed(long.Parse(LocationIDs[contador].ExternalId),
-                  PaginationParameters.MaxPagesToLoad(2))).Value.Medias
+                        // each post's author to an InstaUser; a feed that can't be read counts as
+                        // empty. Grouping by Pk keeps one entry per author, the first in feed
+                        // order: posts by Pk 5, 7, 5 give users 5 and 7.
+                        List<InstaUser> listUser = ((await _instaApi.GetLocationFeed(long.Parse(LocationIDs[contador].ExternalId),
+                  PaginationParameters.MaxPagesToLoad(2))).Value?.Medias ?? new InstaMediaList())
                           .Select(from => new InstaUser
                           {
                               FullName = from.User.FullName,
@@ -363,6 +371,7 @@ namespace Zalsatra.Views
                          {
                            DisplayAlert("Erro", "Não foi possível obter sua localização.", "Ok");
                          });
+                         return;
                        }
                        else
                        {
@@ -389,6 +398,7 @@ namespace Zalsatra.Views
                          // when none come back the popup is removed and the shown list is left as
                          // it was.
                          LocationIDs = (await _instaApi.SearchLocation(dblValue, dblValue2, string.Empty)).Value;
+                         contador = 1;
                          if (LocationIDs == null || LocationIDs.Count == 0)
                          {
                            await PopupNavigation.RemovePageAsync(popupPage);
@@ -398,8 +408,8 @@ namespace Zalsatra.Views
 
                          // Same mapping and de-duplication by Pk as in RefreshList, but for the
                          // first location, which is why contador starts at 1.
-                         List<InstaUser> listUser = (await _instaApi.GetLocationFeed(long.Parse(LocationIDs.FirstOrDefault().ExternalId),
-                                    PaginationParameters.MaxPagesToLoad(2))).Value.Medias
+                         List<InstaUser> listUser = ((await _instaApi.GetLocationFeed(long.Parse(LocationIDs.FirstOrDefault().ExternalId),
+                                    PaginationParameters.MaxPagesToLoad(2))).Value?.Medias ?? new InstaMediaList())
                                     .Select(from => new InstaUser
                                     {
                                       FullName = from.User.FullName,
@@ -430,8 +440,8 @@ namespace Zalsatra.Views
                          }
                        }
 
-                       // Removes the loading popup after both the found and the not-found
-                       // coordinate paths.
+                       // Removes the loading popup once the list is shown; the not-found coordinate
+                       // path has already removed it.
                        await PopupNavigation.RemovePageAsync(popupPage);
                      }
                      else

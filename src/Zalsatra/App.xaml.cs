@@ -2,9 +2,9 @@
  * Starts the app: registers the Syncfusion licence, starts OneSignal with a handler that records
  * which tab a tapped notification asks for, and chooses the first screen from that record, either
  * a TabsPage with the matching tab selected or the login page. Login builds the InstaSharper
- * client, restores a saved session from state.bin when one exists, and then either logs in or
- * writes the session back to disk. The three database properties are created lazily and all open
- * the same Database.db3 file.
+ * client, restores a saved session from state.bin when one exists, logs in when it has to, and
+ * writes the session back to disk; a failed login leaves no client. The three database
+ * properties are created lazily and all open the same Database.db3 file.
  */
 using System;
 using System.Collections.Generic;
@@ -81,8 +81,9 @@ namespace Zalsatra
 
         private void OnHandleNotificationOpened(OSNotificationOpenedResult result)
         {
-            // A notification without a "Pagina" entry leaves the previous value in place.
-            if (result.notification.payload.additionalData.ContainsKey("Pagina")) {
+            // A notification without a "Pagina" entry, or without any data, leaves the previous
+            // value in place.
+            if (result.notification.payload.additionalData?.ContainsKey("Pagina") == true) {
                 Pagina = result.notification.payload.additionalData["Pagina"].ToString();
             }
         }
@@ -119,10 +120,11 @@ namespace Zalsatra
             catch (Exception ex) { Console.WriteLine(ex); }
             // end session handling
 
-            if (!_instaApi.IsUserAuthenticated) {
-                await _instaApi.LoginAsync();
+            // A failed login leaves the tabs without a client, as when the user skips the login.
+            if (!_instaApi.IsUserAuthenticated && !(await _instaApi.LoginAsync()).Succeeded) {
+                _instaApi = null;
             } else {
-                // if your session saved, can save state
+                // signed in, by the saved session or by this login: save the state
                 var state = _instaApi.GetStateDataAsStream();
                 using (var fileStream = File.Create(stateFile))
                 {

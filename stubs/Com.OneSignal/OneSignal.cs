@@ -10,7 +10,8 @@ namespace Com.OneSignal.Abstractions
 {
     public class OSNotificationPayload
     {
-        public Dictionary<string, object> additionalData = new Dictionary<string, object>();
+        /// <summary>Null for a notification sent without data.</summary>
+        public Dictionary<string, object> additionalData;
     }
 
     public class OSNotification
@@ -72,7 +73,7 @@ namespace Com.OneSignal
             {
                 if (OpenedWith == null || opened == null) return;
                 var result = new OSNotificationOpenedResult();
-                foreach (var entry in OpenedWith) result.notification.payload.additionalData[entry.Key] = entry.Value;
+                if (OpenedWith.Count > 0) result.notification.payload.additionalData = new Dictionary<string, object>(OpenedWith);
                 opened(result);
             }
         }

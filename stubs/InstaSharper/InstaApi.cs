@@ -2,7 +2,7 @@
  * Stand-in for the InstaSharper client: Instagram's servers can't be had, so the client works on
  * a small network held in a JSON file (users, locations and media, newest first). Every answer is
  * computed from that network, and likes and comments are recorded in it for the rest of the run,
- * each with a line printed.
+ * each with a line printed. While the stand-in phone is offline every request fails.
  * Setting: INSTAGRAM_NETWORK (the file; default network.json beside this assembly).
  */
 using System;
@@ -130,6 +130,7 @@ namespace InstaSharper.API
 
         public Task<IResult<InstaLoginResult>> LoginAsync()
         {
+            if (!StandIn.Phone.Connected) return Fail("Sem conexão", InstaLoginResult.Exception);
             var user = network.User(session.UserName ?? "");
             if (user == null) return Fail("Usuário não encontrado", InstaLoginResult.InvalidUser);
             if (user.Password != session.Password) return Fail("Senha incorreta", InstaLoginResult.BadPassword);
@@ -183,6 +184,7 @@ namespace InstaSharper.API
         /// <summary>Runs a call against the network for the signed-in user, one call at a time.</summary>
         Task<IResult<T>> Call<T>(Func<Task<IResult<T>>> call)
         {
+            if (!StandIn.Phone.Connected) return Fail<T>("Sem conexão");
             if (current == null) return Fail<T>("Login necessário");
             lock (network) return call();
         }

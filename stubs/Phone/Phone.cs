@@ -203,6 +203,8 @@ namespace StandIn
 
         static void OnAlert(Page page, AlertArguments args)
         {
+            // As on the phone, an alert can only be shown from the main thread.
+            if (!OnMainThread) throw new InvalidOperationException("Alerta fora da thread principal: " + args.Message);
             Say("ALERTA " + args.Title + ": " + args.Message + " [" + string.Join("/", new[] { args.Accept, args.Cancel }.Where(b => b != null)) + "]");
             var answer = args.Accept != null && (!Answers.TryDequeue(out var queued) || queued);
             if (args.Accept != null) Say("  resposta: " + (answer ? args.Accept : args.Cancel));

@@ -1,6 +1,7 @@
 /*
  * Stand-in for Rg.Plugins.Popup, the popup pages library: PopupPage, its ScaleAnimation and
- * PopupNavigation with a real popup stack shown over the pages by the stand-in phone.
+ * PopupNavigation with a real popup stack shown over the pages by the stand-in phone. Removing a
+ * popup that is not on the stack fails the returned task.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -79,13 +80,18 @@ namespace Rg.Plugins.Popup.Services
 
             public Task RemovePageAsync(PopupPage page, bool animate = true) => OnMain(() =>
             {
-                if (Phone.Overlays.Contains(page)) Phone.Overlay(page, false);
+                if (!Phone.Overlays.Contains(page)) throw new System.InvalidOperationException("O popup não foi aberto ou já foi fechado");
+                Phone.Overlay(page, false);
             });
 
             static Task OnMain(System.Action action)
             {
                 var done = new TaskCompletionSource<bool>();
-                Device.BeginInvokeOnMainThread(() => { try { action(); } finally { done.SetResult(true); } });
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    try { action(); done.SetResult(true); }
+                    catch (System.Exception ex) { done.SetException(ex); }
+                });
                 return done.Task;
             }
         }

@@ -1,8 +1,8 @@
 /*
  * Stand-in for Xamarin.Auth (a sign-in service, so a plain stand-in). The presenter keeps the
  * authenticator as the open sign-in page until the user signs in or cancels through it; a request
- * signed with the account answers with that account's profile as JSON. Accounts are kept in
- * memory, as the phone's account store.
+ * signed with the account answers with that account's profile as JSON, and fails while the
+ * stand-in phone is offline. Accounts are kept in memory, as the phone's account store.
  */
 using System;
 using System.Collections.Generic;
@@ -99,7 +99,9 @@ namespace Xamarin.Auth
         public Uri Url { get; }
 
         /// <summary>The signed-in account's profile.</summary>
-        public Task<Response> GetResponseAsync() => Task.FromResult(new Response(JsonConvert.SerializeObject(account.Properties)));
+        public Task<Response> GetResponseAsync() => StandIn.Phone.Connected
+            ? Task.FromResult(new Response(JsonConvert.SerializeObject(account.Properties)))
+            : Task.FromException<Response>(new System.Net.Http.HttpRequestException("Sem conexão"));
     }
 }
 

@@ -3,9 +3,11 @@
  * credentials, and a start from a notification.
  */
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Backend;
 using Com.OneSignal;
+using InstaSharper;
 using Rg.Plugins.Popup.Services;
 using StandIn;
 using Xamarin.Auth;
@@ -51,6 +53,8 @@ namespace Zalsatra.Tests
             TestPhone.Start();
             TestPhone.SignIn("ninguem.aqui", "senha123");
             Phone.WaitLog("Entre no Instagram e veja se há alguma verificação por favor.");
+            Phone.Tap("Entrar com Instagram");
+            TestPhone.Screen<LoginInstaPage>();
             Assert.Empty(Phone.Crashes);
         }
 
@@ -71,6 +75,8 @@ namespace Zalsatra.Tests
             TestPhone.SignIn("fabio.dois", "senha123");
             Phone.WaitLog("Autenticação em 2 fatores requerida.");
             Phone.WaitLog("LINK SEM APP NO TELEFONE: instagram://user?username=fabio.dois");
+            Phone.Tap("Entrar com Instagram");
+            TestPhone.Screen<LoginInstaPage>();
         }
 
         [Fact]
@@ -107,6 +113,26 @@ namespace Zalsatra.Tests
         }
 
         [Fact]
+        public void AFacebookErrorOrALostConnectionLeavesTheFacebookStepToTryAgain()
+        {
+            TestPhone.Start();
+            TestPhone.SignIn();
+            TestPhone.Screen<LoginPageFacebook>();
+            Phone.Tap("Entrar com Facebook");
+            Phone.WaitFor(() => OAuthLoginPresenter.OpenPage != null);
+            Phone.Run(() => OAuthLoginPresenter.OpenPage.OnError("Falha no login"));
+            Phone.Settle();
+            Assert.Empty(Phone.Crashes);
+            Phone.Tap("Entrar com Facebook");
+            Phone.WaitFor(() => OAuthLoginPresenter.OpenPage != null);
+            Phone.Connected = false;
+            Phone.Run(() => OAuthLoginPresenter.SignIn(new Account("maria", new Dictionary<string, string> { ["id"] = "77" })));
+            Phone.WaitLog("Erro inesperado. Provavelmente falta de conexão.");
+            TestPhone.Screen<LoginPageFacebook>();
+            Assert.Empty(Phone.Crashes);
+        }
+
+        [Fact]
         public void OfflineTheFacebookStepShowsTheConnectionProblem()
         {
             TestPhone.Start();
@@ -131,6 +157,31 @@ namespace Zalsatra.Tests
             TestPhone.Tab<PersonsNearPage>("Próximos");
             Phone.See("Bruno Lima");
             Assert.DoesNotContain(Phone.LogTail(), l => l.Contains("É necessário que esteja logado"));
+        }
+
+        [Fact]
+        public void ANotificationStartWithoutASavedSessionLogsInAgainAndSavesIt()
+        {
+            TestPhone.StartSignedIn();
+            var state = Path.Combine(Phone.DataFolder, "state.bin");
+            File.Delete(state);
+            TestPhone.Start("proximos", Phone.DataFolder);
+            Phone.See("Bruno Lima");
+            Assert.True(File.Exists(state));
+            // The password was changed on Instagram since: the tabs open logged out.
+            File.Delete(state);
+            Network.Current.User(1).Password = "trocada";
+            TestPhone.Start("proximos", Phone.DataFolder);
+            Phone.WaitLog("É necessário que esteja logado no Instagram para usar essa função.");
+        }
+
+        [Fact]
+        public void ANotificationWithoutDataOpensTheLoginScreen()
+        {
+            TestPhone.Start();
+            OneSignal.OpenedWith = new Dictionary<string, object>();
+            var app = Phone.Run(() => new App());
+            Assert.IsType<LoginPage>(((NavigationPage)app.MainPage).CurrentPage);
         }
     }
 }

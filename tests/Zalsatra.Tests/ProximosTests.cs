@@ -22,6 +22,13 @@ namespace Zalsatra.Tests
         static string[] Listed(PersonsNearPage page) =>
             Phone.Run(() => Phone.Cells(page.FindByName<ListView>("listView")).Select(c => ((InstaUser)c.BindingContext).UserName).ToArray());
 
+        /// <summary>Pulls the list down and waits for the spinner to stop.</summary>
+        static void PullAndWait(PersonsNearPage page)
+        {
+            Phone.Pull();
+            Phone.WaitFor(() => !page.FindByName<ListView>("listView").IsRefreshing);
+        }
+
         [Fact]
         public void TheAuthorsNearThePhoneAreListedAfterTheCityIsTagged()
         {
@@ -43,6 +50,31 @@ namespace Zalsatra.Tests
             Phone.Pull();
             Phone.See("Gabriela Nunes");
             Assert.Equal(new[] { "ana.souza", "gabi.nunes" }, Listed(page));
+            // Past the last location the list stays; a new search starts from the nearest again.
+            PullAndWait(page);
+            Assert.Equal(new[] { "ana.souza", "gabi.nunes" }, Listed(page));
+            Phone.Toolbar();
+            Phone.WaitFor(() => Listed(page).SequenceEqual(new[] { "ana.souza", "bruno.lima" }));
+            Phone.Pull();
+            Phone.See("Eva Martins");
+            Assert.Empty(Phone.Crashes);
+        }
+
+        [Fact]
+        public void PullingStopsWhenTheSearchWasCancelledOrTheNetworkIsGone()
+        {
+            TestPhone.StartSignedIn();
+            Phone.Answers.Enqueue(false);
+            var page = TestPhone.Tab<PersonsNearPage>("Próximos");
+            Phone.WaitLog("resposta: Cancelar");
+            Phone.Answers.Enqueue(false);
+            PullAndWait(page);
+            Phone.Toolbar();
+            Phone.See("Bruno Lima");
+            Phone.Connected = false;
+            PullAndWait(page);
+            Assert.Equal(new[] { "ana.souza", "bruno.lima" }, Listed(page));
+            Assert.Empty(Phone.Crashes);
         }
 
         [Fact]
@@ -95,6 +127,7 @@ namespace Zalsatra.Tests
             Phone.Connected = false;
             Phone.Toolbar();
             TestPhone.Screen<ConnectionProblemPage>();
+            Assert.Empty(Phone.Crashes);
         }
 
         [Fact]

@@ -80,8 +80,8 @@ namespace Zalsatra.Views
                 var popupPage = new LoadingPage("Comentando fotos...");
                 PopupNavigation.PushAsync(popupPage);
 
-                try {
-                    for (int i = 0; i < result.Count; i++) {
+                for (int i = 0; i < result.Count; i++) {
+                    try {
                         string _userNameInsta = result[i].Username;
                         // Reset for each user so a success on the previous favourite can't mark
                         // this one as commented; a user with no media never enters the loop below
@@ -106,13 +106,15 @@ namespace Zalsatra.Views
                         } else {
                             listUsersFail.Add(result[i].Username.ToUpper());
                         }
+                    } catch (Exception) {
+                        // A favourite whose media or comment call throws counts as failed, and the
+                        // loop goes on with the next.
+                        listUsersFail.Add(result[i].Username.ToUpper());
                     }
-                } catch (Exception) { }
+                }
 
-                // The loading popup is removed before the alert so the alert is not hidden behind
+                // The loading popup is removed with the alert, so the alert is not hidden behind
                 // it.
-                await PopupNavigation.RemovePageAsync(popupPage);
-
                 if (listUsersFail.Count > 0) {
                     Device.BeginInvokeOnMainThread(() =>
                     {

@@ -348,7 +348,10 @@ namespace Zalsatra.Views
                         }
                         catch (Exception ex)
                         {
-
+                            // Nothing is cached, so the next tap reads the phone again.
+                            await PopupNavigation.RemovePageAsync(popupPage);
+                            await DisplayAlert("Erro", "Desculpe, tente novamente", "Ok");
+                            return;
                         }
 
                         // Every imported contact gets this image as its picture.

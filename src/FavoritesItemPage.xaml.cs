@@ -150,14 +150,21 @@ namespace Zalsatra.Views
             {
                 // Without a saved "Usuario" there is no account to query, so nothing is loaded or
                 // cached.
+                Device.BeginInvokeOnMainThread(async () => await PopupNavigation.RemovePageAsync(popupPage, true));
                 return;
             }
             // Retreiving IResult<InstaUserShortList> here, which will contain follower list and Pagination helper
             listaSeguidores = (await _instaApi.GetUserFollowingAsync(usuario, PaginationParameters.MaxPagesToLoad(20), "")).Value;
-            // An empty result leaves both listView and the existing cache as they were.
+            // A failed or empty result leaves both listView and the existing cache as they were;
+            // the popup is removed and the alert shown on the main thread.
+            if (listaSeguidores == null)
+            {
+                Device.BeginInvokeOnMainThread(async () => { await PopupNavigation.RemovePageAsync(popupPage, true); await DisplayAlert("Erro", "Desculpe, tente novamente", "Ok"); });
+                return;
+            }
             if (listaSeguidores.Count <= 0)
             {
-                await DisplayAlert("Ops", "Você não está seguindo ninguém", "Ok");
+                Device.BeginInvokeOnMainThread(async () => { await PopupNavigation.RemovePageAsync(popupPage, true); await DisplayAlert("Ops", "Você não está seguindo ninguém", "Ok"); });
                 return;
             }
             else
@@ -261,7 +268,7 @@ namespace Zalsatra.Views
                 favorite.DtInclusao = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss");
 
                 // The confirmation comes before the duplicate check; an existing username shows
-                // the error whatever the answer, and only a new, confirmed user opens
+                // the error only if the user confirmed, and only a new, confirmed user opens
                 // FavoritesItemEditPage.
                 var alertResult = await Application.Current.MainPage.DisplayAlert("Adicionar flerte",
                     "Deseja adicionar o usuario @" + favorite.Username + " a seus favoritos?", "Sim", "Não");
@@ -273,7 +280,7 @@ namespace Zalsatra.Views
                         await Navigation.PushAsync(new FavoritesItemEditPage(_instaApi, favorite));
                     }
                 }
-                else
+                else if (alertResult)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -397,10 +404,12 @@ namespace Zalsatra.Views
 
         /// <summary>
         /// Fetches one page of the saved username's media and likes only its first item. The
-        /// loading popup is pushed and removed without awaiting.
+        /// loading popup is pushed and removed without awaiting. Without a session it offers the
+        /// login, and a failed fetch is reported as an error.
         /// </summary>
         private async void curtir1foto(object sender, EventArgs e)
         {
+            if (!await LoggedIn()) return;
             var popupPage = new LoadingPage("Curtindo fotos...");
             PopupNavigation.PushAsync(popupPage, true);
 
@@ -427,12 +436,24 @@ namespace Zalsatra.Views
             PopupNavigation.RemovePageAsync(popupPage, true);
             Device.BeginInvokeOnMainThread(() =>
             {
-                DisplayAlert("Foto curtida", "Ultima foto curtida com sucesso", "Ok");
+                DisplayAlert(mediaList.Succeeded ? "Foto curtida" : "Erro", mediaList.Succeeded ? "Ultima foto curtida com sucesso" : "Desculpe, tente novamente", "Ok");
             });
+        }
+
+        /// <summary>
+        /// True with a session; without one it offers the login popup, as the other handlers do.
+        /// </summary>
+        async Task<bool> LoggedIn()
+        {
+            if (_instaApi != null) return true;
+            if (await DisplayAlert("Erro", "É necessário que esteja logado no Instagram para usar essa função. É bem simples. Deseja fazer login agora ?", "Sim", "Não"))
+                await PopupNavigation.Instance.PushAsync(new LoginInstaPage(), true);
+            return false;
         }
 
         private async void curtir3fotos(object sender, EventArgs e)
         {
+            if (!await LoggedIn()) return;
             var popupPage = new LoadingPage("Curtindo fotos...");
             PopupNavigation.PushAsync(popupPage, true);
 
@@ -459,7 +480,7 @@ namespace Zalsatra.Views
             PopupNavigation.RemovePageAsync(popupPage, true);
             Device.BeginInvokeOnMainThread(() =>
             {
-                DisplayAlert("Fotos curtidas", "Ultimas 3 fotos curtidas com sucesso", "Ok");
+                DisplayAlert(mediaList.Succeeded ? "Fotos curtidas" : "Erro", mediaList.Succeeded ? "Ultimas 3 fotos curtidas com sucesso" : "Desculpe, tente novamente", "Ok");
             });
         }
 
@@ -501,6 +522,10 @@ namespace Zalsatra.Views
                 }
                 catch (Exception)
                 {
+                    // Nothing is cached, so the next tap reads the phone again.
+                    await PopupNavigation.RemovePageAsync(popupPage, true);
+                    await DisplayAlert("Erro", "Desculpe, tente novamente", "Ok");
+                    return;
                 }
 
                 // Every contact gets the same local placeholder image in place of a profile
@@ -607,7 +632,11 @@ namespace Zalsatra.Views
             // Retreiving IResult<InstaUserShortList> here, which will contain follower list and Pagination helper
             var lists = (await _instaApi.GetUserFollowingAsync(usuario, PaginationParameters.MaxPagesToLoad(20), "")).Value;
             PopupNavigation.RemovePageAsync(popupPage, true);
-            if (lists.Count <= 0)
+            if (lists == null)
+            {
+                await DisplayAlert("Erro", "Desculpe, tente novamente", "Ok");
+            }
+            else if (lists.Count <= 0)
             {
                 await DisplayAlert("Ops", "Você não está seguindo ninguém", "Ok");
                 return;

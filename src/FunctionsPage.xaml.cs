@@ -232,9 +232,9 @@ namespace Zalsatra.Views
 
             result = await App.Database.GetItemsAsync();
 
-            // Read synchronously through .Result; the three labels need at least three stored
-            // templates, taken in the order the database returns them.
-            List<Zalsatra.Models.whatsMessages> messages = App.DatabaseWhats.GetItemsAsync().Result;
+            // The three labels need at least three stored templates, taken in the order the
+            // database returns them.
+            List<Zalsatra.Models.whatsMessages> messages = await App.DatabaseWhats.GetItemsAsync();
             lbl4.Text = messages[0].message;
             lbl5.Text = messages[1].message;
             lbl6.Text = messages[2].message;
@@ -372,8 +372,7 @@ namespace Zalsatra.Views
                             listUsersFail.Add(result3Estrelas[i].Username.ToUpper());
                         }
                     }
-                    // Awaited so the loading popup is closed before the result alert is posted.
-                    await PopupNavigation.RemovePageAsync(popupPage);
+                    // The loading popup is closed together with the result alert.
                     if (listUsersFail.Count > 0)
                     {
                         Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
@@ -424,6 +423,7 @@ namespace Zalsatra.Views
 
                 await PopupNavigation.PushAsync(comentarioInstaPage);
                 await Task.Run(() => waitHandle.WaitOne());
+                waitHandle.Dispose();
             }
         }
         /// <summary>
@@ -439,6 +439,7 @@ namespace Zalsatra.Views
 
                 await PopupNavigation.PushAsync(likeComentarioInsta);
                 await Task.Run(() => waitHandle.WaitOne());
+                waitHandle.Dispose();
             }
         }
     }

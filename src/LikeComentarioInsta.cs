@@ -97,6 +97,9 @@ namespace Zalsatra.Views
                 for (int i = 0; i < result.Count; i++)
                 {
                     var user = result[i].Username;
+                    // Reset for each account, so one with no media counts as failed.
+                    likeStatus = false;
+                    commentStatus = false;
                     // Loads only one page of the account's media, and only its first item is used
                     // below.
                     var userMedia = await _instaApi.GetUserMediaAsync(user, PaginationParameters.MaxPagesToLoad(1));
@@ -128,8 +131,7 @@ namespace Zalsatra.Views
                     }
                 }
 
-                // The overlay is awaited off the stack before either alert is shown.
-                await PopupNavigation.RemovePageAsync(popupPage);
+                // The overlay is taken off the stack with either alert.
                 if (listUsersFail.Count > 0)
                 {
                     Device.BeginInvokeOnMainThread(() =>

@@ -35,7 +35,7 @@ namespace Zalsatra.Views
         private string username;
         /// <summary>
         /// Two pages of the user's own media, fetched by whichever ranking handler runs first and
-        /// then reused by both for the life of this page instance; it is never refreshed.
+        /// then reused by both for the life of this page instance; a failed fetch is made again.
         /// </summary>
         public InstaSharper.Classes.IResult<InstaSharper.Classes.Models.InstaMediaList> listRecentMedia;
         public InstaSharper.Classes.IResult<InstaSharper.Classes.Models.InstaMediaList> usersMedia;
@@ -336,9 +336,8 @@ namespace Zalsatra.Views
                                 }
                             }
 
-                            // The popup is removed here with await before the result message is
-                            // queued.
-                            await PopupNavigation.RemovePageAsync(popupPage);
+                            // The popup removal and the result message are queued together, as in
+                            // ChuvaLikes_Clicked.
                             if (listUsersFail.Count > 0)
                             {
                                 Device.BeginInvokeOnMainThread(() => { PopupNavigation.RemovePageAsync(popupPage); DisplayAlert("Sucesso", "Fotos curtidas/comentadas com sucesso. Porém o(s) usuário(s) " + String.Join(", ", listUsersFail) + " é/são PRIVADO(S) e não é possível curtir. Os demais foram curtidos com sucesso.", "Ok"); });
@@ -396,9 +395,9 @@ namespace Zalsatra.Views
                     var popupPage = new LoadingPage("Obtendo informações...");
                     await PopupNavigation.PushAsync(popupPage);
 
-                    // Only the first run makes this request; later runs reuse the cached
-                    // listRecentMedia.
-                    if (listRecentMedia == null)
+                    // Only the first run that succeeds makes this request; later runs reuse the
+                    // cached listRecentMedia.
+                    if (listRecentMedia == null || !listRecentMedia.Succeeded)
                     {
                         listRecentMedia = await _instaApi.GetUserMediaAsync(username, InstaSharper.Classes.PaginationParameters.MaxPagesToLoad(2));
                     }
@@ -417,12 +416,10 @@ namespace Zalsatra.Views
                             // counted; no further comment pages are requested.
                             var comments = recentMedia.PreviewComments;
                             
-                            // One media item with null PreviewComments ends the whole analysis
-                            // with this message, even when other items have comments.
+                            // A media item with no comments adds nobody.
                             if (comments == null)
                             {
-                                await DisplayAlert("Ops", "Você não tem nenhum comentário em suas fotos recentes.", "OK");
-                                return;
+                                continue;
                             }
 
                             foreach (var data in comments)
@@ -435,6 +432,13 @@ namespace Zalsatra.Views
                                         usuarios.Add(data.User);
                                 }
                             }
+                        }
+
+                        if (usuarios.Count == 0)
+                        {
+                            await PopupNavigation.RemovePageAsync(popupPage);
+                            await DisplayAlert("Ops", "Você não tem nenhum comentário em suas fotos recentes.", "OK");
+                            return;
                         }
 
                         // Groups entries by Pk, keeps one user per group, and sorts by group size.
@@ -454,6 +458,7 @@ namespace Zalsatra.Views
                     }
                     catch (Exception ex)
                     {
+                        await PopupNavigation.RemovePageAsync(popupPage);
                         await DisplayAlert("Erro", "Desculpe, tente novamente", "OK");
                     }
                 }
@@ -488,7 +493,7 @@ namespace Zalsatra.Views
                 var answer = await DisplayAlert("Aviso", "Isso pode demorar um pouco... ", "Continuar", "Cancelar");
                 if (answer)
                 {
-                    if (listRecentMedia == null)
+                    if (listRecentMedia == null || !listRecentMedia.Succeeded)
                     {
                         listRecentMedia = await _instaApi.GetUserMediaAsync(username, InstaSharper.Classes.PaginationParameters.MaxPagesToLoad(2));
                     }
@@ -519,7 +524,7 @@ namespace Zalsatra.Views
                                 }
                             }
 
-                            if (usuarios != null)
+                            if (usuarios.Count > 0)
                             {
                                 // Each liker appears once per liked post, so the count per user is
                                 // how many of the recent posts they liked. For likes on three
@@ -535,12 +540,14 @@ namespace Zalsatra.Views
                             }
                             else
                             {
+                                await PopupNavigation.RemovePageAsync(popupPage);
                                 await DisplayAlert("Ops", "Você não tem nenhum like em suas mídias recentes", "OK");
                             }
                         }
 
                         catch(Exception ex)
                         {
+                            await PopupNavigation.RemovePageAsync(popupPage);
                             await DisplayAlert("Erro", "Desculpe, tente novamente", "OK");
                         }
                     }

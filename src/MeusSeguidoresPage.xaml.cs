@@ -64,7 +64,7 @@ namespace Zalsatra.Views
 
 
                 // The question is asked before the duplicate check, so an existing user gets the
-                // error even after answering "Sim".
+                // error only after answering "Sim".
                 bool alertResult = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Adicionar flerte", "Deseja adicionar o usuario @" + favorite.Username + " a seus favoritos?", "Sim", "Não");
 
                 var userExists = await App.Database.GetItemAsyncByUsername(favorite.Username);
@@ -76,7 +76,7 @@ namespace Zalsatra.Views
                         await Navigation.PushAsync(new FavoritesItemEditPage(instaApi, favorite));
                     }
                 }
-                else
+                else if (alertResult)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {

@@ -61,8 +61,8 @@ namespace Zalsatra.Views
 							"Adicionar flerte",
 							"Deseja adicionar o usuario @" + favorites.Username + 
                             " a seus favoritos?", "Sim", "Não");
-                // The answer only matters when the username is not yet saved. An existing username
-                // gets the error alert whatever was answered.
+                // Nothing happens on "Não". On "Sim" an existing username gets the error alert,
+                // and a new one opens the edit page.
                 if (!await App.Database.GetItemAsyncByUsername(favorites.Username))
                 {
                     if (alertResult)
@@ -70,7 +70,7 @@ namespace Zalsatra.Views
                         await Navigation.PushAsync(new FavoritesItemEditPage(instaApi, favorites));
                     }
                 }
-                else
+                else if (alertResult)
                 {
                     // The alert is not awaited, and return leaves only the lambda.
                     Device.BeginInvokeOnMainThread(() =>

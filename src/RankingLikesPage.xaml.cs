@@ -73,9 +73,9 @@ namespace Zalsatra.Views
 
                 var alertResult = await App.Current.MainPage.DisplayAlert("Adicionar favorito", "Deseja adicionar o usuario @" + fav.Username + " a seus favoritos?", "Sim", "Não");
 
-                // A username already stored shows the error whatever the answer was; only a new
-                // username with a "Sim" answer reaches the edit page.
-                if (await App.Database.GetItemAsyncByUsername(fav.Username))
+                // With a "Sim" answer, a username already stored shows the error and only a new
+                // username reaches the edit page.
+                if (alertResult && await App.Database.GetItemAsyncByUsername(fav.Username))
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {

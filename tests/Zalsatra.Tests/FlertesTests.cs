@@ -135,6 +135,21 @@ namespace Zalsatra.Tests
         }
 
         [Fact]
+        public void OfflineTheFollowingListsSayTheyFailed()
+        {
+            TestPhone.StartSignedIn();
+            Phone.Connected = false;
+            OpenSearch();
+            Phone.WaitLog("Desculpe, tente novamente");
+            TestPhone.Screen<FavoritesItemPage>();
+            var count = Phone.LogCount;
+            Phone.Tap("Meus seguidores");
+            Phone.WaitLog("Desculpe, tente novamente", count);
+            Phone.Settle();
+            Assert.Empty(Phone.Crashes);
+        }
+
+        [Fact]
         public void PhoneContactsWithANumberAreListedByNameAndAddedWithTheCountryCode()
         {
             TestPhone.StartSignedIn();
@@ -190,6 +205,27 @@ namespace Zalsatra.Tests
             Phone.Tap("Excluir");
             TestPhone.Screen<FavoritesPage>();
             Assert.Empty(App.Database.GetItemsAsync().Result);
+        }
+
+        [Fact]
+        public void TheProfileSaysALikeFailedOrOffersTheLogin()
+        {
+            TestPhone.StartSignedIn();
+            TestPhone.Favorite("diego.rocha");
+            TestPhone.Tab<FavoritesPage>("Flertes");
+            Phone.Tap("diego.rocha");
+            Phone.Tap("Curtir última foto");
+            Phone.WaitLog("Desculpe, tente novamente");
+            TestPhone.Start();
+            Phone.Tap("Clique aqui para continuar sem fazer login.");
+            TestPhone.Favorite("ana.souza");
+            TestPhone.Tab<FavoritesPage>("Flertes");
+            Phone.Tap("ana.souza");
+            Phone.Answers.Enqueue(false);
+            Phone.Tap("Curtir últimas 3 fotos");
+            Phone.WaitLog("Deseja fazer login agora ?");
+            Phone.Settle();
+            Assert.Empty(Phone.Crashes);
         }
 
         [Fact]

@@ -69,6 +69,8 @@ namespace Zalsatra.Tests
         {
             TestPhone.StartSignedIn();
             TestPhone.Favorite("bruno.lima");
+            // A new post nobody has commented on yet.
+            Network.Current.Media.Insert(0, new NetworkMedia { Pk = "1004", Owner = 1 });
             Phone.Tap("Conheça quem mais comenta");
             var ranking = TestPhone.Screen<RankingCommentPage>();
             Assert.Equal(new[] { "ana.souza", "bruno.lima", "eva.martins" }, Ranked(ranking));
@@ -87,6 +89,23 @@ namespace Zalsatra.Tests
             Assert.Equal(new[] { "ana.souza", "eva.martins", "bruno.lima" }, Ranked(ranking));
             Phone.Tap("Eva Martins");
             Assert.Equal("@eva.martins", TestPhone.Screen<WVInstaPage>().Title);
+        }
+
+        [Fact]
+        public void RankingsThatFailOfflineCloseTheirPopupAndWorkOnceOnline()
+        {
+            TestPhone.StartSignedIn();
+            Phone.Connected = false;
+            Phone.Tap("Conheça quem mais comenta");
+            Phone.WaitLog("Desculpe, tente novamente");
+            TestPhone.Screen<LoggedUserPage>();
+            var count = Phone.LogCount;
+            Phone.Tap("Conheça quem mais curte");
+            Phone.WaitLog("Desculpe, tente novamente", count);
+            TestPhone.Screen<LoggedUserPage>();
+            Phone.Connected = true;
+            Phone.Tap("Conheça quem mais comenta");
+            TestPhone.Screen<RankingCommentPage>();
         }
 
         [Fact]

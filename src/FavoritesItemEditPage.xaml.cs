@@ -162,7 +162,7 @@ namespace Zalsatra.Views
             }
             catch (Exception ex)
             {
-                await DisplayAlert("Erro ao salvar", "Erro: " + ex.Message.ToString() ?? "", "Ok");
+                await DisplayAlert("Erro ao salvar", "Erro: " + ex.Message ?? "", "Ok");
             }
         }
 

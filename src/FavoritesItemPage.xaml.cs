@@ -388,7 +388,7 @@ namespace Zalsatra.Views
             }
             catch (Exception ex)
             {
-                await DisplayAlert("Erro ao Deletar", "Erro: " + ex.Message.ToString() ?? "", "Ok");
+                await DisplayAlert("Erro ao Deletar", "Erro: " + ex.Message ?? "", "Ok");
             }
             
         }
@@ -541,7 +541,7 @@ namespace Zalsatra.Views
                             FullName = x.Name,
                             Number = betweenStrings(x.Number, "stringValue=", ","),
                             ProfilePicture = offlineimage,
-                        }).OrderBy(x => x.FullName).ToList<Favorites>();
+                        }).OrderBy(x => x.FullName).ToList();
                 }
                 else
                 {
@@ -551,7 +551,7 @@ namespace Zalsatra.Views
                             FullName = x.Name,
                             Number = x.Number,
                             ProfilePicture = offlineimage,
-                        }).OrderBy(x => x.FullName).ToList<Favorites>();
+                        }).OrderBy(x => x.FullName).ToList();
                 }
 
                 var recipeJson = JsonConvert.SerializeObject(listaContatos);

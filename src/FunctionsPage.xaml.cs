@@ -40,7 +40,7 @@ namespace Zalsatra.Views
         /// Contacts read from App.Database in OnAppearing; null until the page first appears, and
         /// passed whole to the comment popups.
         /// </summary>
-        public List<Zalsatra.Models.Favorites> result { get; set; }
+        public List<Favorites> result { get; set; }
         /// <summary>
         /// Loading popup held by the page; LikePhoto removes this instance in its no-contacts
         /// branch and on its last line.
@@ -62,7 +62,7 @@ namespace Zalsatra.Views
             {
                 if (_instaApi != null)
                 {
-                    var answer = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Aviso", "Comentar as fotos de TODOS os flertes?", "Sim", "Não");
+                    var answer = await Application.Current.MainPage.DisplayAlert("Aviso", "Comentar as fotos de TODOS os flertes?", "Sim", "Não");
                     if (answer == true)
                     {
                         CommentPhoto();
@@ -90,7 +90,7 @@ namespace Zalsatra.Views
             {
                 if (_instaApi != null)
                 {
-                    var answer = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Aviso", "Curtir a ultima foto de TODOS os flertes?", "Sim", "Não");
+                    var answer = await Application.Current.MainPage.DisplayAlert("Aviso", "Curtir a ultima foto de TODOS os flertes?", "Sim", "Não");
                     if (answer == true)
                     {
                         LikePhoto();
@@ -116,7 +116,7 @@ namespace Zalsatra.Views
             {
                 if (_instaApi != null)
                 {
-                    var answer = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Aviso", "Curtir e comentar a ÚLTIMA foto de TODOS os flertes?", "Sim", "Não");
+                    var answer = await Application.Current.MainPage.DisplayAlert("Aviso", "Curtir e comentar a ÚLTIMA foto de TODOS os flertes?", "Sim", "Não");
                     if (answer == true)
                     {
                         LikeCommentPhoto();
@@ -142,7 +142,7 @@ namespace Zalsatra.Views
             {
                 if (_instaApi != null)
                 {
-                    var answer = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Aviso", "Curtir as ULTIMAS 3 fotos dos flertes com 3 estrelas?", "Sim", "Não");
+                    var answer = await Application.Current.MainPage.DisplayAlert("Aviso", "Curtir as ULTIMAS 3 fotos dos flertes com 3 estrelas?", "Sim", "Não");
                     if (answer == true)
                     {
                         Like3Photos();
@@ -167,13 +167,13 @@ namespace Zalsatra.Views
             var tapMessage1 = new TapGestureRecognizer();
             tapMessage1.Tapped += async (sender, e) =>
             {
-                var answer = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Aviso", "Enviar a mensagem - " + lbl4.Text + " - via WhatsApp?", "Selecionar Contatos", "Cancelar");
+                var answer = await Application.Current.MainPage.DisplayAlert("Aviso", "Enviar a mensagem - " + lbl4.Text + " - via WhatsApp?", "Selecionar Contatos", "Cancelar");
                 if (answer == true)
                 {
                     // WebUtility.UrlEncode turns spaces into '+' and reserved characters into
                     // percent escapes, so the template "Oi tudo bem?" becomes text=Oi+tudo+bem%3F
                     // and the link stays a valid URI.
-                    Device.OpenUri(new System.Uri("https://api.whatsapp.com/send?text=" + WebUtility.UrlEncode(lbl4.Text)));
+                    Device.OpenUri(new Uri("https://api.whatsapp.com/send?text=" + WebUtility.UrlEncode(lbl4.Text)));
                 }
                 return;
             };
@@ -182,10 +182,10 @@ namespace Zalsatra.Views
             var tapMessage2 = new TapGestureRecognizer();
             tapMessage2.Tapped += async (sender, e) =>
             {
-                var answer = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Aviso", "Enviar a mensagem - " + lbl5.Text + " - via WhatsApp?", "Selecionar Contatos", "Cancelar");
+                var answer = await Application.Current.MainPage.DisplayAlert("Aviso", "Enviar a mensagem - " + lbl5.Text + " - via WhatsApp?", "Selecionar Contatos", "Cancelar");
                 if (answer == true)
                 {
-                    Device.OpenUri(new System.Uri("https://api.whatsapp.com/send?text=" + WebUtility.UrlEncode(lbl5.Text)));
+                    Device.OpenUri(new Uri("https://api.whatsapp.com/send?text=" + WebUtility.UrlEncode(lbl5.Text)));
                 }
                 return;
             };
@@ -194,14 +194,14 @@ namespace Zalsatra.Views
             var tapMessage3 = new TapGestureRecognizer();
             tapMessage3.Tapped += async (sender, e) =>
             {
-                var answer = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Aviso", "Enviar a mensagem - " + lbl6.Text + " - via WhatsApp?", "Selecionar Contatos", "Cancelar");
+                var answer = await Application.Current.MainPage.DisplayAlert("Aviso", "Enviar a mensagem - " + lbl6.Text + " - via WhatsApp?", "Selecionar Contatos", "Cancelar");
                 if (answer == true)
                 { 
                     // Unlike the other two template handlers, this one posts the OpenUri call to
                     // the main thread; the link it builds is formed the same way.
-                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                    Device.BeginInvokeOnMainThread(() =>
                     {
-                        Device.OpenUri(new System.Uri("https://api.whatsapp.com/send?text=" + WebUtility.UrlEncode(lbl6.Text)));
+                        Device.OpenUri(new Uri("https://api.whatsapp.com/send?text=" + WebUtility.UrlEncode(lbl6.Text)));
                     });
                 }
                 return;
@@ -234,7 +234,7 @@ namespace Zalsatra.Views
 
             // The three labels need at least three stored templates, taken in the order the
             // database returns them.
-            List<Zalsatra.Models.whatsMessages> messages = await App.DatabaseWhats.GetItemsAsync();
+            List<whatsMessages> messages = await App.DatabaseWhats.GetItemsAsync();
             lbl4.Text = messages[0].message;
             lbl5.Text = messages[1].message;
             lbl6.Text = messages[2].message;
@@ -300,7 +300,7 @@ namespace Zalsatra.Views
                 {
                     // Popup removal and the alert are posted together to the main thread and
                     // neither is awaited.
-                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                    Device.BeginInvokeOnMainThread(() =>
                     {
                         PopupNavigation.RemovePageAsync(popupPage);
                         DisplayAlert("Sucesso", "Fotos curtidas com sucesso. Porém o(s) usuário(s) " + string.Join(", ", listUsersFail) + " é/são PRIVADO(S) e não é possível curtir. Os demais foram curtidos com sucesso.", "Ok");
@@ -308,7 +308,7 @@ namespace Zalsatra.Views
                 }
                 else
                 {
-                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                    Device.BeginInvokeOnMainThread(() =>
                     {
                         PopupNavigation.RemovePageAsync(popupPage);
                         DisplayAlert("Sucesso", "Fotos curtidas com sucesso", "Ok");
@@ -317,7 +317,7 @@ namespace Zalsatra.Views
             }
             else
             {
-                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                Device.BeginInvokeOnMainThread(() =>
                 {
                     PopupNavigation.RemovePageAsync(popupPage);
                     DisplayAlert("Erro", "Não possui nenhum flerte adicionado ainda.", "Ok");
@@ -375,7 +375,7 @@ namespace Zalsatra.Views
                     // The loading popup is closed together with the result alert.
                     if (listUsersFail.Count > 0)
                     {
-                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                        Device.BeginInvokeOnMainThread(() =>
                         {
                             PopupNavigation.RemovePageAsync(popupPage);
                             DisplayAlert("Sucesso", "Fotos curtidas com sucesso. Porém o(s) usuário(s) " + string.Join(", ", listUsersFail) + " é/são PRIVADO(S) e não é possível curtir. Os demais foram curtidos com sucesso.", "Ok");
@@ -383,7 +383,7 @@ namespace Zalsatra.Views
                     }
                     else
                     {
-                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                        Device.BeginInvokeOnMainThread(() =>
                         {
                             PopupNavigation.RemovePageAsync(popupPage);
                             DisplayAlert("Sucesso", "Fotos curtidas com sucesso", "Ok");
@@ -392,7 +392,7 @@ namespace Zalsatra.Views
                 }
                 else
                 {
-                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                    Device.BeginInvokeOnMainThread(() =>
                     {
                         PopupNavigation.RemovePageAsync(popupPage);
                         DisplayAlert("Erro", "Não possui nenhum flerte com 3 estrelas adicionado ainda.", "Ok");

@@ -15,11 +15,12 @@ using System.Linq;
 using Plugin.Connectivity;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace Zalsatra.Views
 {
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public  partial class LoggedUserPage : global::Xamarin.Forms.ContentPage
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class LoggedUserPage : ContentPage
     {
         public int CrushCount = 0;
         /// <summary>
@@ -44,7 +45,7 @@ namespace Zalsatra.Views
         /// Favourites read from the local database on every OnAppearing. The like handlers iterate
         /// it, and it is null only before the first appearance.
         /// </summary>
-        public System.Collections.Generic.List<Zalsatra.Models.Favorites> result { get; set; }
+        public List<Zalsatra.Models.Favorites> result { get; set; }
         Zalsatra.Services.ApiAzureCall apiAzurecall = new Zalsatra.Services.ApiAzureCall();
         /// <summary>
         /// Used only by GetFollow; the handlers declare their own local LoadingPage with the same
@@ -445,10 +446,10 @@ namespace Zalsatra.Views
                         // For entries A, B, A, C, A, B it yields A(3), B(2), C(1). Ties keep
                         // first-seen order because the LINQ sort is stable, and only the first 30
                         // are kept.
-                        var ListaOrdenada = ((from item in usuarios
+                        var ListaOrdenada = (from item in usuarios
                                               group item by item.Pk into g
                                               orderby g.Count() descending
-                                              select g.FirstOrDefault()) as IEnumerable<InstaSharper.Classes.Models.InstaUserShort>).Take(30).ToList();
+                                              select g.FirstOrDefault()).Take(30).ToList();
 
                         // The ranking page is pushed first and the loading popup is removed
                         // afterwards.
@@ -529,10 +530,10 @@ namespace Zalsatra.Views
                                 // Each liker appears once per liked post, so the count per user is
                                 // how many of the recent posts they liked. For likes on three
                                 // posts by A, two by B and one by C, the order is A, B, C.
-                                var ListaOrdenada = ((from item in usuarios
+                                var ListaOrdenada = (from item in usuarios
                                                   group item by item.Pk into g
                                                   orderby g.Count() descending
-                                                  select g.FirstOrDefault()) as IEnumerable<InstaSharper.Classes.Models.InstaUserShort>).Take(30).ToList();
+                                                  select g.FirstOrDefault()).Take(30).ToList();
                             
 
                                 await Navigation.PushAsync(new RankingLikesPage(ListaOrdenada, _instaApi));

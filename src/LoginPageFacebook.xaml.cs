@@ -51,7 +51,7 @@ namespace Zalsatra.Views
         /// </summary>
         LoadingPage popupPage = new LoadingPage("Carregando informações...");
 
-        public LoginPageFacebook(InstaSharper.API.IInstaApi instaApi)
+        public LoginPageFacebook(IInstaApi instaApi)
         {
             InitializeComponent();
             BindingContext = this;

@@ -51,7 +51,7 @@ namespace Zalsatra.Views
 
             // The parameter is the row's own InstaUserShort, bound through
             // CommandParameter="{Binding .}".
-            var InstaFriend = ((Xamarin.Forms.TappedEventArgs)e).Parameter as InstaUserShort;
+            var InstaFriend = ((TappedEventArgs)e).Parameter as InstaUserShort;
 
             if (InstaFriend != null)
             {
@@ -65,7 +65,7 @@ namespace Zalsatra.Views
 
                 // The question is asked before the duplicate check, so an existing user gets the
                 // error only after answering "Sim".
-                bool alertResult = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Adicionar flerte", "Deseja adicionar o usuario @" + favorite.Username + " a seus favoritos?", "Sim", "Não");
+                bool alertResult = await Application.Current.MainPage.DisplayAlert("Adicionar flerte", "Deseja adicionar o usuario @" + favorite.Username + " a seus favoritos?", "Sim", "Não");
 
                 var userExists = await App.Database.GetItemAsyncByUsername(favorite.Username);
 

@@ -375,7 +375,7 @@ namespace Zalsatra.Views
                        }
                        else
                        {
-                         var address = await GetLocation.GetAddressName(coordenates) ?? null;
+                         var address = await GetLocation.GetAddressName(coordenates);
 
                          // The coordinate is printed in the current culture and commas are swapped
                          // for dots, so a culture that gives "12,5" yields "12.5", which the

@@ -160,8 +160,7 @@ namespace Zalsatra.Views
             await PopupNavigation.PushAsync(popupPage);
 
             IUserContactsService phoneContact = DependencyService.Get<IUserContactsService>();
-            List<PhoneContact> _listaContatos = null;
-            _listaContatos = (await phoneContact.GetAllContacts()).ToList();
+            List<PhoneContact> _listaContatos = (await phoneContact.GetAllContacts()).ToList();
             string offlineimage = "offlineimage.png";
             // Contacts with a null or empty number are dropped, each item gets the same
             // placeholder picture, and the result is ordered by name.

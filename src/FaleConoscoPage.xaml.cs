@@ -33,12 +33,11 @@ namespace Zalsatra.Views
                 // If the device reports that it cannot send e-mail, the tap ends with no alert.
                 if (emailMessenger.CanSendEmail)
                 {
-                    var ch = observations.Text;
                     // Send simple e-mail to single receiver without attachments, Cc, Bcc etc.
                     var email = new EmailMessageBuilder()
                     .To(to)
                     .Subject("Fale conosco - Zalsatra App")
-                    .BodyAsHtml("<br />Por favor, deixe os campos abaixo para que possamos entrar em contato.<br /><br />Nome: " + nome + "<br />Telefone:" + phone + "<br /> Dúvida / Sugestão:" + ch)
+                    .BodyAsHtml("<br />Por favor, deixe os campos abaixo para que possamos entrar em contato.<br /><br />Nome: " + nome + "<br />Telefone:" + phone + "<br /> Dúvida / Sugestão:" + observations.Text)
                     .Build();
 
                     emailMessenger.SendEmail(email);

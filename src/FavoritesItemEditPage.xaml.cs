@@ -88,10 +88,9 @@ namespace Zalsatra.Views
             }
 
             // "Contatos" holds the JSON written by btnContatos_Clicked.
-            string contactsJson = null;
             if (Application.Current.Properties.ContainsKey("Contatos"))
             {
-                contactsJson = Convert.ToString(Application.Current.Properties["Contatos"]);
+                var contactsJson = Convert.ToString(Application.Current.Properties["Contatos"]);
                 listaContatos = JsonConvert.DeserializeObject<List<Favorites>>(contactsJson);
             }
 

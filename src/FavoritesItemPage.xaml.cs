@@ -233,7 +233,6 @@ namespace Zalsatra.Views
 
         async void OnListItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var favoriteItem = new Favorites();
             var item = e.SelectedItem as InstaUserShort;
             if (item != null)
             {
@@ -327,8 +326,7 @@ namespace Zalsatra.Views
                                 username = userResult.Value.UserName;
                                 // Copies whatever value the rating control in the hidden profile
                                 // stack currently holds.
-                                var rat = rating.Value;
-                                favorite.Rating = rat;
+                                favorite.Rating = rating.Value;
                                 favorite.IdInsta = id;
                                 favorite.ProfilePicture = userpicture;
                                 favorite.FullName = userComplete;
@@ -413,9 +411,8 @@ namespace Zalsatra.Views
             var popupPage = new LoadingPage("Curtindo fotos...");
             PopupNavigation.PushAsync(popupPage, true);
 
-            var id = favorite.Username;
             // Get last of user (Y)
-            var mediaList = await _instaApi.GetUserMediaAsync(id, PaginationParameters.MaxPagesToLoad(1));
+            var mediaList = await _instaApi.GetUserMediaAsync(favorite.Username, PaginationParameters.MaxPagesToLoad(1));
             // Like them
             if (mediaList.Succeeded)
             {
@@ -457,9 +454,8 @@ namespace Zalsatra.Views
             var popupPage = new LoadingPage("Curtindo fotos...");
             PopupNavigation.PushAsync(popupPage, true);
 
-            var id = favorite.Username;
             // Get last of user (Y)
-            var mediaList = await _instaApi.GetUserMediaAsync(id, PaginationParameters.MaxPagesToLoad(1));
+            var mediaList = await _instaApi.GetUserMediaAsync(favorite.Username, PaginationParameters.MaxPagesToLoad(1));
             // Like them
             if (mediaList.Succeeded)
             {

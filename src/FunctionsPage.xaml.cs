@@ -270,11 +270,9 @@ namespace Zalsatra.Views
                 {
                     bool likeStatus = false;
 
-                    var id = result[i].Username;
-
                     // One page of media is enough because only the first item is used; the query
                     // is made with the username exactly as stored.
-                    var query = await _instaApi.GetUserMediaAsync(id, PaginationParameters.MaxPagesToLoad(1));
+                    var query = await _instaApi.GetUserMediaAsync(result[i].Username, PaginationParameters.MaxPagesToLoad(1));
                     if (query.Succeeded)
                     {
                         // On an empty media list the loop body never runs and likeStatus stays
@@ -348,9 +346,7 @@ namespace Zalsatra.Views
                     {
                         bool likeStatus = false;
 
-                        var id = result3Estrelas[i].Username;
-
-                        var query = await _instaApi.GetUserMediaAsync(id, PaginationParameters.MaxPagesToLoad(1));
+                        var query = await _instaApi.GetUserMediaAsync(result3Estrelas[i].Username, PaginationParameters.MaxPagesToLoad(1));
                         if (query.Succeeded)
                         {
                             // likeStatus keeps only the outcome of the last like in this loop:

@@ -133,10 +133,8 @@ namespace Zalsatra.Views
                 await PopupNavigation.PushAsync(popupPage, true);
                 BindingContext = this;
 
-                var clientId = FaceConstants.ClientId;
-
                 var auth = new OAuth2Authenticator(
-                    clientId,
+                    FaceConstants.ClientId,
                     FaceConstants.Scope,
                     new Uri(FaceConstants.AuthorizeUrl),
                     new Uri(FaceConstants.RedirectUrl),
@@ -198,7 +196,7 @@ namespace Zalsatra.Views
                     var response = await request.GetResponseAsync();
                     string jsonResponse = response.GetResponseText();
 
-                    var sendFace = await Task.Run(() => apiAzurecall.SendUserFacebookLogin(jsonResponse));
+                    await Task.Run(() => apiAzurecall.SendUserFacebookLogin(jsonResponse));
                 }
                 catch (Exception)
                 {

@@ -25,7 +25,6 @@ namespace Zalsatra.Views
 
         async void OnListItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            Favorites fav = new Favorites();
             var itemSelected = e.SelectedItem as InstaUserShort;
             if (itemSelected != null)
             {

@@ -475,18 +475,17 @@ namespace Zalsatra.Views
                     var popupPage = new LoadingPage("Curtindo fotos...");
 
                     await PopupNavigation.PushAsync(popupPage);
-                    var resultado = listaSelecionados;
-                    if (resultado != null)
+                    if (listaSelecionados != null)
                     {
-                        if (resultado.Count > 0)
+                        if (listaSelecionados.Count > 0)
                         {
                             // Starts a fresh failure list so names from an earlier press are not
                             // reported again.
                             listUsersFail.Clear();
 
-                            for (int i = 0; i < resultado.Count; i++)
+                            for (int i = 0; i < listaSelecionados.Count; i++)
                             {
-                                var userName = resultado[i].UserName;
+                                var userName = listaSelecionados[i].UserName;
 
                                 // Reset per user so a success for the previous user cannot hide a
                                 // failure for this one.
@@ -508,7 +507,7 @@ namespace Zalsatra.Views
                                 {
                                     // Any user without a successful like is listed, whatever the
                                     // reason; the message below labels them all as private.
-                                    listUsersFail.Add(resultado[i].UserName.ToUpper());
+                                    listUsersFail.Add(listaSelecionados[i].UserName.ToUpper());
                                 }
                             }
 

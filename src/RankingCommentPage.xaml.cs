@@ -21,7 +21,6 @@ namespace Zalsatra.Views
 
         async void OnListItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            Favorites favorites = new Favorites();
             var itemModel = e.SelectedItem as InstaUserShort;
             if (itemModel != null)
             {

@@ -34,7 +34,6 @@ namespace Zalsatra.Views
 
         async void OnListItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var item = new Favorites();
             var linkedInUser = e.SelectedItem as InstaUserShort;
                         
             // Clearing the selection inside the try raises ItemSelected again with a null item,
@@ -49,7 +48,6 @@ namespace Zalsatra.Views
                 }
                 catch (Exception ex)
                 {
-                    ex = ex;
                     await Navigation.PushAsync(new WVInstaPage(linkedInUser.UserName));
                 }
             }

@@ -37,10 +37,10 @@ namespace Zalsatra.Views
             _instaApi = instaApi;
 
             var btnToClose = new Button { Text = "Fechar", BackgroundColor = Color.Red, TextColor = Color.White };
-            var btnToDelete = new Button { Text = "Enviar", BackgroundColor = Color.DeepSkyBlue, TextColor = Color.White };
+            var btnToSend = new Button { Text = "Enviar", BackgroundColor = Color.DeepSkyBlue, TextColor = Color.White };
 
             btnToClose.Clicked += BtnCloseOnClicked;
-            btnToDelete.Clicked += btnEnviarOnClicked;
+            btnToSend.Clicked += btnEnviarOnClicked;
 
             var messageLabel = new Label { Text = "Digite o comentário", FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)), TextColor = Color.DeepSkyBlue, HorizontalTextAlignment = TextAlignment.Center };
 
@@ -54,7 +54,7 @@ namespace Zalsatra.Views
             messageLabel,
                                 entry,
             btnToClose,
-            btnToDelete
+            btnToSend
         }
             };
 

@@ -137,7 +137,7 @@ namespace Zalsatra.Views
             lstContacts.ItemsSource = listaContatos.Where(x => (x.FullName ?? string.Empty).ToLower().Contains(texto.ToLower()));
         }
 
-        private async void toobaritemEdit_Clicked(object sender, System.EventArgs e)
+        private async void toolbarItemRefresh_Clicked(object sender, System.EventArgs e)
         {
             PermissionStatus statusPhone = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Contacts);
             // Permission is only requested when the check did not return Granted, and the
@@ -173,14 +173,14 @@ namespace Zalsatra.Views
                                                 }).
                                                 OrderBy(x => x.FullName).ToList();
 
-            var recipeJson = JsonConvert.SerializeObject(listaContatos);
+            var contatosJson = JsonConvert.SerializeObject(listaContatos);
 
 
             // The old cache entry is removed and saved before the new JSON is stored and saved
             // again.
             Application.Current.Properties.Remove("Contatos");
             await Application.Current.SavePropertiesAsync();
-            Application.Current.Properties["Contatos"] = recipeJson;
+            Application.Current.Properties["Contatos"] = contatosJson;
             await Application.Current.SavePropertiesAsync();
 
             // The popup closes before the count check, so it also closes when no contacts were

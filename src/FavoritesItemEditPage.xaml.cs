@@ -282,13 +282,13 @@ namespace Zalsatra.Views
         /// </summary>
         private void DateMask(object sender, EventArgs e)
         {
-            var textChangedEventHandler = e as TextChangedEventArgs;
-            if (textChangedEventHandler.NewTextValue != textChangedEventHandler.OldTextValue)
+            var textChangedEventArgs = e as TextChangedEventArgs;
+            if (textChangedEventArgs.NewTextValue != textChangedEventArgs.OldTextValue)
             {
                 var entryDate = (Entry)sender;
                 // For "1203": padded to "1203    ", slashes give "12/03/    ", and trimming gives
                 // "12/03". For "120319901": truncated to "12031990", giving "12/03/1990".
-                var numbersOnly = Regex.Replace(textChangedEventHandler.NewTextValue, "[^0-9]", "");
+                var numbersOnly = Regex.Replace(textChangedEventArgs.NewTextValue, "[^0-9]", "");
                 var textWithMask = numbersOnly.PadRight(8);
 
                 if (textWithMask.Length > 8)

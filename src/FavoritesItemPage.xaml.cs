@@ -176,12 +176,12 @@ namespace Zalsatra.Views
                     listView.ItemsSource = listaSeguidores;
                     await PopupNavigation.RemovePageAsync(popupPage, true);
                 });
-                var recipeJson = JsonConvert.SerializeObject(listaSeguidores);
+                var seguidoresJson = JsonConvert.SerializeObject(listaSeguidores);
                 // The old value is removed and saved before the new JSON is set and saved, so the
                 // stored key ends holding only the latest list.
                 Application.Current.Properties.Remove("Seguidores");
                 await Application.Current.SavePropertiesAsync();
-                Application.Current.Properties["Seguidores"] = recipeJson;
+                Application.Current.Properties["Seguidores"] = seguidoresJson;
                 await Application.Current.SavePropertiesAsync();
             }
         }
@@ -550,10 +550,10 @@ namespace Zalsatra.Views
                         }).OrderBy(x => x.FullName).ToList();
                 }
 
-                var recipeJson = JsonConvert.SerializeObject(listaContatos);
+                var contatosJson = JsonConvert.SerializeObject(listaContatos);
                 // Reached only when listaContatos was null, meaning no "Contatos" cache was
                 // loaded; later taps use the early return above.
-                Application.Current.Properties.Add("Contatos", recipeJson);
+                Application.Current.Properties.Add("Contatos", contatosJson);
                 await Application.Current.SavePropertiesAsync();
 
                 PopupNavigation.RemovePageAsync(popupPage, true);
@@ -647,7 +647,7 @@ namespace Zalsatra.Views
         /// Toolbar refresh: reloads the following list through GetFollowing even when a cache
         /// exists, replacing both the list and "Seguidores".
         /// </summary>
-        private async void toobaritemEdit_Clicked(object sender, EventArgs e)
+        private async void toolbarItemRefresh_Clicked(object sender, EventArgs e)
         {
             if (_instaApi != null)
             {

@@ -225,14 +225,14 @@ namespace Zalsatra.Views
 
                                 if (media.Succeeded)
                                 {
-                                    foreach (var user in media.Value.Take(1))
+                                    foreach (var mediaItem in media.Value.Take(1))
                                     {
-                                        var favoriteMe = await _instaApi.LikeMediaAsync(user.InstaIdentifier);
+                                        var likeResult = await _instaApi.LikeMediaAsync(mediaItem.InstaIdentifier);
                                         // For a single item this is exactly that like's outcome.
                                         // When the page has no items the loop never runs,
                                         // likeStatus stays false, and the favourite is listed as
                                         // failed.
-                                        likeStatus = favoriteMe.Succeeded;
+                                        likeStatus = likeResult.Succeeded;
                                     }
 
                                     if (likeStatus == false)
@@ -316,14 +316,14 @@ namespace Zalsatra.Views
 
                                 if (media.Succeeded)
                                 {
-                                    foreach (var mediaId in media.Value.Take(3))
+                                    foreach (var mediaItem in media.Value.Take(3))
                                     {
-                                        var favoriteMe = await _instaApi.LikeMediaAsync(mediaId.InstaIdentifier);
+                                        var likeResult = await _instaApi.LikeMediaAsync(mediaItem.InstaIdentifier);
                                         // Only the last like counts. If the first two of three
                                         // likes fail and the third succeeds, the favourite is not
                                         // reported. If only the third fails, it is reported even
                                         // though two photos were liked.
-                                        likeStatus = favoriteMe.Succeeded;
+                                        likeStatus = likeResult.Succeeded;
                                     }
 
                                     if (likeStatus == false)

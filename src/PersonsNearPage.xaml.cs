@@ -268,15 +268,15 @@ namespace Zalsatra.Views
                         // order: posts by Pk 5, 7, 5 give users 5 and 7.
                         List<InstaUser> listUser = ((await _instaApi.GetLocationFeed(long.Parse(LocationIDs[contador].ExternalId),
                   PaginationParameters.MaxPagesToLoad(2))).Value?.Medias ?? new InstaMediaList())
-                          .Select(from => new InstaUser
+                          .Select(media => new InstaUser
                           {
-                              FullName = from.User.FullName,
-                              Pk = from.User.Pk,
-                              ProfilePicture = from.User.ProfilePicture,
-                              UserName = from.User.UserName,
-                              ProfilePictureId = from.User.ProfilePictureId
+                              FullName = media.User.FullName,
+                              Pk = media.User.Pk,
+                              ProfilePicture = media.User.ProfilePicture,
+                              UserName = media.User.UserName,
+                              ProfilePictureId = media.User.ProfilePictureId
                           })
-                          .GroupBy(from => from.Pk)
+                          .GroupBy(user => user.Pk)
                           .Select(group => group.FirstOrDefault())
                           .ToList();
 
@@ -391,13 +391,13 @@ namespace Zalsatra.Views
                          OneSignal.Current.SendTag("Cidade", address.Locality);
 
                          // The parse results are ignored; a failed parse leaves the value at 0.
-                         double.TryParse(lat, NumberStyles.Any, CultureInfo.InvariantCulture, out double dblValue);
-                         double.TryParse(lon, NumberStyles.Any, CultureInfo.InvariantCulture, out double dblValue2);
+                         double.TryParse(lat, NumberStyles.Any, CultureInfo.InvariantCulture, out double latitude);
+                         double.TryParse(lon, NumberStyles.Any, CultureInfo.InvariantCulture, out double longitude);
 
                          // Searches locations around the parsed coordinates with an empty query;
                          // when none come back the popup is removed and the shown list is left as
                          // it was.
-                         LocationIDs = (await _instaApi.SearchLocation(dblValue, dblValue2, string.Empty)).Value;
+                         LocationIDs = (await _instaApi.SearchLocation(latitude, longitude, string.Empty)).Value;
                          contador = 1;
                          if (LocationIDs == null || LocationIDs.Count == 0)
                          {
@@ -410,15 +410,15 @@ namespace Zalsatra.Views
                          // first location, which is why contador starts at 1.
                          List<InstaUser> listUser = ((await _instaApi.GetLocationFeed(long.Parse(LocationIDs.FirstOrDefault().ExternalId),
                                     PaginationParameters.MaxPagesToLoad(2))).Value?.Medias ?? new InstaMediaList())
-                                    .Select(from => new InstaUser
+                                    .Select(media => new InstaUser
                                     {
-                                      FullName = from.User.FullName,
-                                      Pk = from.User.Pk,
-                                      ProfilePicture = from.User.ProfilePicture,
-                                      UserName = from.User.UserName,
-                                      ProfilePictureId = from.User.ProfilePictureId
+                                      FullName = media.User.FullName,
+                                      Pk = media.User.Pk,
+                                      ProfilePicture = media.User.ProfilePicture,
+                                      UserName = media.User.UserName,
+                                      ProfilePictureId = media.User.ProfilePictureId
                                     })
-                                    .GroupBy(from => from.Pk)
+                                    .GroupBy(user => user.Pk)
                                     .Select(group => group.FirstOrDefault())
                                     .ToList();
 
@@ -593,13 +593,13 @@ namespace Zalsatra.Views
 
                 if (item is InstaUser)
                 {
-                    InstaUser users = grid.BindingContext as InstaUser;
+                    InstaUser instaUser = grid.BindingContext as InstaUser;
 
                     // Pk is numeric and is stored as text in IdInsta.
-                    favorite.IdInsta = users.Pk.ToString();
-                    favorite.ProfilePicture = users.ProfilePicture;
-                    favorite.FullName = users.FullName;
-                    favorite.Username = users.UserName;
+                    favorite.IdInsta = instaUser.Pk.ToString();
+                    favorite.ProfilePicture = instaUser.ProfilePicture;
+                    favorite.FullName = instaUser.FullName;
+                    favorite.Username = instaUser.UserName;
                     // The inclusion time is kept as day-first text in the device's local time.
                     favorite.DtInclusao = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss");
 
@@ -653,7 +653,7 @@ namespace Zalsatra.Views
         /// When an API is present, the location toolbar button always runs a fresh location search,
         /// replacing LocationIDs and the shown list.
         /// </summary>
-        async void toobaritemEdit_Clicked(object sender, EventArgs e)
+        async void toolbarItemLocation_Clicked(object sender, EventArgs e)
                {
                    if (_instaApi != null)
                    {

@@ -34,21 +34,21 @@ namespace Zalsatra.Views
 
         async void OnListItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var linkedInUser = e.SelectedItem as InstaUserShort;
+            var instaUser = e.SelectedItem as InstaUserShort;
                         
             // Clearing the selection inside the try raises ItemSelected again with a null item,
             // and this check skips that second call.
-            if (linkedInUser != null)
+            if (instaUser != null)
             {
                 try
                 {
 
                     ((ListView)sender).SelectedItem = null;
-                    Device.OpenUri(new Uri("instagram://user?username=" + linkedInUser.UserName ?? ""));
+                    Device.OpenUri(new Uri("instagram://user?username=" + instaUser.UserName ?? ""));
                 }
                 catch (Exception ex)
                 {
-                    await Navigation.PushAsync(new WVInstaPage(linkedInUser.UserName));
+                    await Navigation.PushAsync(new WVInstaPage(instaUser.UserName));
                 }
             }
         }

@@ -571,8 +571,8 @@ namespace Zalsatra.Views
 
         /// <summary>
         /// Returns the text between the first start and the first end after it, or everything after
-        /// start when end is empty. Trace: text "a[b]c", start "[", end "]" gives p1 = 0+1 = 1...
-        /// with IndexOf("[") = 1, p1 = 2, p2 = 3, Substring(2, 1) = "b".
+        /// start when end is empty. Trace: text "a[b]c", start "[", end "]": IndexOf("[") = 1, so
+        /// p1 = 2, p2 = 3, and Substring(2, 1) = "b".
         /// </summary>
         public static string betweenStrings(string text, string start, string end)
         {
